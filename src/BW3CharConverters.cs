@@ -1,0 +1,88 @@
+using System;
+using System.Text.RegularExpressions;
+
+using AlvaVel;
+using static Android.Gms.Common.Apis.Api;
+using static Java.Interop.JniEnvironment;
+namespace AlvaVel
+{
+    public class BW3CharConverters
+    {
+        /// <summary>
+        /// Repairs UTF-8 bytes that were read as single-byte text. Replacements run in this order
+        /// on purpose: the two-character sequences must match before the lone "Ã" rule below, which
+        /// would otherwise consume their first character.
+        /// </summary>
+        public string ConverterToUTF8(string CRequester)
+        {
+            CRequester = Regex.Replace(CRequester, "Ã„", "Ä");
+            CRequester = Regex.Replace(CRequester, "Ã–", "Ö");
+            CRequester= Regex.Replace(CRequester, "Ãœ", "Ü");
+            CRequester= Regex.Replace(CRequester, "Ã¤", "ä");
+            CRequester= Regex.Replace(CRequester, "Ã¶", "ö");
+            CRequester= Regex.Replace(CRequester, "Ã¼", "ü");
+            CRequester= Regex.Replace(CRequester, "Â§", "§");
+            CRequester= Regex.Replace(CRequester, "ÃŸ", "ß");
+            CRequester= Regex.Replace(CRequester, "Ã", "ß");
+            // Any lone "â" left over becomes an apostrophe, so a genuine "â" in the input is lost.
+            CRequester= Regex.Replace(CRequester, "â", "'");
+
+            return CRequester;
+        }
+        /// <summary>
+        /// The inverse mapping, except that the lone "Ã" rule has no counterpart, so round-tripping
+        /// can change text.
+        /// </summary>
+        public string ConverterFromUTF8(string CRequester)
+        {
+            CRequester = Regex.Replace(CRequester, "Ä", "Ã„");
+            CRequester = Regex.Replace(CRequester, "Ö", "Ã–");
+            CRequester = Regex.Replace(CRequester, "Ü", "Ãœ");
+            CRequester = Regex.Replace(CRequester, "ä", "Ã¤");
+            CRequester = Regex.Replace(CRequester, "ö", "Ã¶");
+            CRequester = Regex.Replace(CRequester, "ü", "Ã¼");
+            CRequester = Regex.Replace(CRequester, "§", "Â§");
+            CRequester = Regex.Replace(CRequester, "ß", "ÃŸ");
+            CRequester = Regex.Replace(CRequester, "'", "â");
+
+            return CRequester;
+        }
+        /// <summary>
+        /// Empty input returns 0, and null throws. Parsing uses the current culture, so it tries
+        /// the string as given, then with dots as commas, then with commas as dots. Unparsable text
+        /// throws a FormatException.
+        /// </summary>
+        public double ConvertToDouble(string InputString)
+        {
+            if (InputString.Length == 0) { return 0; }
+            double Output;
+            bool HasComma = false;
+            if (InputString.Contains(".")||InputString.Contains(","))
+            { HasComma = true; }
+            Output =Convert.ToDouble(InputString);
+            double Output2 = Convert.ToDouble(InputString.Replace(".",","));
+            double Output1 = Convert.ToDouble(InputString.Replace(",", "."));
+            // The first candidate whose printed form equals the input wins. For example, "1,5"
+            // under a comma culture returns 1.5.
+            if (Output.ToString() == InputString) { return Convert.ToDouble(InputString); }
+            if (Output2.ToString() == InputString) { return Convert.ToDouble(InputString); }
+            if (Output1.ToString() == InputString) { return Convert.ToDouble(InputString); }
+            if (HasComma) 
+            { 
+                if(Output.ToString().Contains(".")||Output.ToString().Contains(",")) { return Output; }
+            }
+            if (HasComma)
+            {
+                if (Output2.ToString().Contains(".") || Output2.ToString().Contains(",")) { return Output2; }
+            }
+            if (HasComma)
+            {
+                if (Output1.ToString().Contains(".") || Output1.ToString().Contains(",")) { return Output1; }
+            }
+            // Reached when no candidate round-trips and none prints with a separator, such as when
+            // the separator was read as a grouping mark.
+            return 0;
+
+        }
+    }
+}

@@ -1,0 +1,29 @@
+using System;
+
+namespace AlvaVel
+{
+    /// <summary>
+    /// Splits a Service Bus connection string into endpoint, key name and key by fixed prefix
+    /// lengths.
+    /// </summary>
+    public class BW8ConnectionStringUtility
+    {
+        public string Endpoint { get; private set; }
+        public string SasKeyName { get; private set; }
+        public string SasKeyValue { get; private set; }
+
+        public BW8ConnectionStringUtility(string connectionString)
+        {
+            var parts = connectionString.Split(';');
+            for (int i = 0; i < parts.Length; i++)
+            {
+                if (parts[i].StartsWith("Endpoint")) Endpoint = "https" + parts[i].Substring(11);
+                if (parts[i].StartsWith("SharedAccessKeyName")) SasKeyName = parts[i].Substring(20);
+                // "SharedAccessKeyName" also starts with "SharedAccessKey"; its segment is then
+                // kept in SasKeyName, since the Substring(16) result is replaced by the true key
+                // segment only when that comes later.
+                if (parts[i].StartsWith("SharedAccessKey")) SasKeyValue = parts[i].Substring(16);
+            }
+        }
+    }
+}

@@ -1,0 +1,113 @@
+using System;
+using System.Text.RegularExpressions;
+
+namespace AlvaVel.Helpers
+{
+    public class CharConverters
+    {
+
+        //Sonderzeichen in RequesterStrings auflösen
+        //Test mit Ä,Ö,Ü,ä,ö,ü,ß
+
+        public string ConverterToUTF8(string CRequester)
+        {
+
+            CRequester = Regex.Replace(CRequester, "Ã„", "Ä");
+            CRequester = Regex.Replace(CRequester, "Ã–", "Ö");
+            CRequester = Regex.Replace(CRequester, "Ãœ", "Ü");
+
+            CRequester = Regex.Replace(CRequester, "Ã¤", "ä");
+            CRequester = Regex.Replace(CRequester, "Ã¶", "ö");
+            CRequester = Regex.Replace(CRequester, "Ã¼", "ü");
+            CRequester = Regex.Replace(CRequester, "Â§", "§");
+
+            CRequester = Regex.Replace(CRequester, "ÃŸ", "ß");
+            // Must stay after the two-character replacements above, or a lone Ã would eat the
+            // first byte of each pair and leave the second behind.
+            CRequester = Regex.Replace(CRequester, "Ã", "ß");
+            // Only the single character â is replaced, so any bytes that follow it in the text
+            // stay in place.
+            CRequester = Regex.Replace(CRequester, "â", "'");
+            return CRequester;
+        }
+
+        /// <summary>
+        /// Reverses ConverterToUTF8 for outgoing text. ß is handled after the other letters, so
+        /// none of the inserted pairs are touched again.
+        /// </summary>
+        public string ConverterFromUTF8(string CRequester)
+        {
+            CRequester = Regex.Replace(CRequester, "Ä", "Ã„");
+            CRequester = Regex.Replace(CRequester, "Ö", "Ã–");
+            CRequester = Regex.Replace(CRequester, "Ü", "Ãœ");
+
+            CRequester = Regex.Replace(CRequester, "ä", "Ã¤");
+            CRequester = Regex.Replace(CRequester, "ö", "Ã¶");
+            CRequester = Regex.Replace(CRequester, "ü", "Ã¼");
+            CRequester = Regex.Replace(CRequester, "§", "Â§");
+            CRequester = Regex.Replace(CRequester, "ß", "ÃŸ");
+            CRequester = Regex.Replace(CRequester, "'", "â");
+            return CRequester;
+        }
+
+
+        /// <summary>
+        /// Tries the text as is, with dots turned to commas, and with commas turned to dots. It
+        /// first prefers a parse whose ToString gives back the input unchanged. Empty input, or
+        /// text that none of the tries can read, gives 0.
+        /// </summary>
+        public double ConvertToDouble (string InputString)
+        {
+            if (InputString.Length == 0) { return 0; }
+            Boolean CommaOrDot = false;
+            if (InputString.Contains(".") || InputString.Contains(","))
+            {
+                CommaOrDot = true;
+            }
+            else
+            {
+                CommaOrDot = false;
+            }
+                double.TryParse (InputString, out double test1);
+            double.TryParse(InputString.Replace(".", ","), out double test2);
+            double.TryParse(InputString.Replace(",", "."), out double test3);
+            if (test1.ToString() == InputString)
+            {
+                return Convert.ToDouble(InputString);
+            }
+            if (test2.ToString() == InputString)
+            {
+                return Convert.ToDouble(InputString);
+            }
+            if (test3.ToString() == InputString)
+            {
+                return Convert.ToDouble(InputString);
+            }
+            // A parse that lost its separator (for example "1.5" read as 15 under a comma culture)
+            // is skipped here, because its result holds neither a dot nor a comma.
+            if (CommaOrDot == true)
+            {
+                if (test1.ToString().Contains(".") || test1.ToString().Contains(","))
+                {
+                    return test1;
+                }
+            }
+
+            if (CommaOrDot == true)
+            {
+                if (test2.ToString().Contains(".") || test2.ToString().Contains(","))
+                {
+                    return test2;
+                }
+            }
+            if (CommaOrDot == true)
+            {
+                if (test3.ToString().Contains(".") || test3.ToString().Contains(","))
+                {
+                    return test3;
+                }
+            }
+            return 0;
+        }
+    }
+}

@@ -1,0 +1,112 @@
+using System;
+using System.Text.RegularExpressions;
+
+namespace AlvaVel.Services
+{
+    /// <summary>
+    /// Maps between German letters and the two-character sequences they turn into when text is
+    /// decoded with the wrong encoding.
+    /// </summary>
+    public class FENSAVELCharConverters
+
+    {
+        /// <summary>
+        /// Order matters here. Every two-character "Ã…" pair must be replaced before the lone "Ã"
+        /// rule, or the pairs would be broken up first.
+        /// </summary>
+        public string ConverterToUTF8(string CRequester)
+        {
+
+            CRequester = Regex.Replace(CRequester, "Ã„", "Ä");
+            CRequester = Regex.Replace(CRequester, "Ã–", "Ö");
+            CRequester = Regex.Replace(CRequester, "Ãœ", "Ü");
+            CRequester = Regex.Replace(CRequester, "Ã¤", "ä");
+            CRequester = Regex.Replace(CRequester, "Ã¶", "ö");
+            CRequester = Regex.Replace(CRequester, "Ã¼", "ü");
+            CRequester = Regex.Replace(CRequester, "Â§", "§");
+            CRequester = Regex.Replace(CRequester, "ÃŸ", "ß");
+            // Any "Ã" still left after the pair rules becomes "ß".
+            CRequester = Regex.Replace(CRequester, "Ã", "ß");
+            CRequester = Regex.Replace(CRequester, "â", "'");
+            return CRequester;
+        }
+
+
+        /// <summary>
+        /// The "'" to "â" rule is not the inverse of ConverterToUTF8, so "'" does not survive a
+        /// round trip.
+        /// </summary>
+        public string ConverterFromUTF8(string CRequester)
+        {
+            CRequester = Regex.Replace(CRequester, "Ä", "Ã„");
+            CRequester = Regex.Replace(CRequester, "Ö", "Ã–");
+            CRequester = Regex.Replace(CRequester, "Ü", "Ãœ");
+            CRequester = Regex.Replace(CRequester, "ä", "Ã¤");
+            CRequester = Regex.Replace(CRequester, "ö", "Ã¶");
+            CRequester = Regex.Replace(CRequester, "ü", "Ã¼");
+            CRequester = Regex.Replace(CRequester, "§", "Â§");
+            CRequester = Regex.Replace(CRequester, "ß", "ÃŸ");
+            CRequester = Regex.Replace(CRequester, "'", "â");
+            return CRequester;
+        }
+        public double ConvertToDouble(string InputString)
+        {
+            if (InputString.Length == 0)
+            {
+                return 0;
+            }
+
+            bool containsSeperator = false;
+            if (InputString.Contains(".") || InputString.Contains(","))
+            {
+                containsSeperator = true;
+            }
+
+            // The input is parsed three times: as given, with '.' replaced by ',', and with ','
+            // replaced by '.'. The first parse whose ToString reproduces the input wins.
+            double x = Convert.ToDouble(InputString);
+            double x2 = Convert.ToDouble(InputString.Replace(".", ","));
+            double x3 = Convert.ToDouble(InputString.Replace(",", "."));
+            if (x.ToString() == InputString)
+            {
+                return Convert.ToDouble(InputString);
+            }
+            if (x2.ToString() == InputString)
+            {
+                return Convert.ToDouble(InputString);
+            }
+            if (x3.ToString() == InputString)
+            {
+                return Convert.ToDouble(InputString);
+            }
+
+            // Otherwise, a parse whose result still prints a separator is accepted in the same
+            // order. If nothing matches, the method returns 0.
+            if (containsSeperator)
+            {
+                if (x.ToString().Contains(".") || x.ToString().Contains(","))
+                {
+                    return x;
+                }
+            }
+
+            if (containsSeperator)
+            {
+                if (x2.ToString().Contains(".") || x2.ToString().Contains(","))
+                {
+                    return x2;
+                }
+            }
+            if (containsSeperator)
+            {
+                if (x3.ToString().Contains(".") || x3.ToString().Contains(","))
+                {
+                    return x3;
+                }
+            }
+            return 0;
+
+
+        }
+    }
+}
