@@ -58,7 +58,7 @@ namespace AlvaVel
                 return 0;
             }
             Boolean FlagKommaForce = false;
-            if (InputString.Contains(".") || InputString.Contains(".")) { FlagKommaForce = true; }
+            if (InputString.Contains(".") || InputString.Contains(",")) { FlagKommaForce = true; }
 
             double doubCon = Convert.ToDouble(InputString);
             double doubConK = Convert.ToDouble(InputString.Replace(".", ","));

@@ -168,10 +168,10 @@ namespace AlvaVel
             string AconnStr = "Endpoint=sb://hubthree.servicebus.windows.net/;SharedAccessKeyName=Listen2018;SharedAccessKey=<shared-access-key>";
             string connStrf = "Endpoint=sb://hubtwo.servicebus.windows.net/;SharedAccessKeyName=ListenundSend;SharedAccessKey=<shared-access-key>";
             string AConnStrf = "Endpoint=sb://hubfour.servicebus.windows.net/;SharedAccessKeyName=ListSend2018;SharedAccessKey=<shared-access-key>";
-            var Iconn = new BW3ConnectionStringUtility(Iconnstr);
-            var Aconn = new BW3ConnectionStringUtility(AconnStr);
-            var conn = new BW3ConnectionStringUtility(connStrf);
-            var Aconnf = new BW3ConnectionStringUtility(AConnStrf);
+            var Iconn = new Common.ConnectionStringUtility(Iconnstr);
+            var Aconn = new Common.ConnectionStringUtility(AconnStr);
+            var conn = new Common.ConnectionStringUtility(connStrf);
+            var Aconnf = new Common.ConnectionStringUtility(AConnStrf);
             bool errFlag = false;
             string Iuri = "https://hubone.servicebus.windows.net/hubone/messages/?api-version=2015-04";
             string Auri = "https://hubthree.servicebus.windows.net/hubthree/messages/?api-version=2015-04";

@@ -14,7 +14,7 @@ namespace AlvaVel
     /// a SAS token built from whichever connection string and namespace the fields hold at that
     /// moment.
     /// </summary>
-    class BW8AzureServices
+    class BW0AzureServices
     {
         public string SharedAccessKeyName { get; set; }
         public string SharedAccessKey { get; set; }
@@ -353,6 +353,60 @@ namespace AlvaVel
             {
                 return true;
             }
+        }
+
+        /// <summary>
+        /// The same send as SendRawNotificationAsync, to the two paid hubs only: Windows and
+        /// Android. Returns false if either throws.
+        /// </summary>
+        public async Task<bool> SendRawNotificationPremiumAsync(string toast)
+        {
+            string connStlive = "Endpoint=sb://newshub.servicebus.windows.net/;SharedAccessKeyName=ListUndSend2018;SharedAccessKey=<news-hub-key>";
+            string AconnStr = "Endpoint=sb://androidhub.servicebus.windows.net/;SharedAccessKeyName=Listen2018;SharedAccessKey=<android-hub-key>";
+
+            bool wFlag = await SendToHubAsync("newshub", connStlive, "windows", toast);
+            bool aFlag = await SendToHubAsync("androidhub", AconnStr, "gcm", "{\"data\":{\"message\":\"" + toast + "\"}}");
+            return wFlag && aFlag;
+        }
+
+        /// <summary>
+        /// Posts one notification to one hub, signed like the sends above; false if it throws.
+        /// </summary>
+        private async Task<bool> SendToHubAsync(string hub, string hubConnectionString, string format, string payload)
+        {
+            try
+            {
+                using (var httpClient = new HttpClient())
+                {
+                    var cS = connectionString;
+                    var sN = serviceNameSpace;
+                    connectionString = hubConnectionString;
+                    serviceNameSpace = hub;
+                    var generatedSasToken = GetSasToken(hub);
+                    serviceNameSpace = sN;
+                    connectionString = cS;
+                    var request = new HttpRequestMessage(HttpMethod.Post, "https://" + hub + ".servicebus.windows.net/" + hub + "/messages/?api-version=2015-04");
+                    request.Content = new StringContent(payload);
+                    request.Headers.Add("Authorization", generatedSasToken);
+                    request.Headers.Add("ServiceBusNotification-Format", format);
+                    if (format == "windows")
+                    {
+                        request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
+                        request.Headers.Add("X-WNS-Type", "wns/raw");
+                    }
+                    else
+                    {
+                        request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
+                    }
+                    var response = await httpClient.SendAsync(request);
+                    var result = await response.Content.ReadAsStringAsync();
+                }
+            }
+            catch
+            {
+                return false;
+            }
+            return true;
         }
     }
 }

@@ -10,10 +10,10 @@ using Android.Telephony;
 
 namespace AlvaVel
 {
-    class BWutilitys
+    class BW0utilitys
     {
         /// <summary>
-        /// Serialises writes only within one instance. Each new BWutilitys has its own lock.
+        /// Serialises writes only within one instance. Each new BW0utilitys has its own lock.
         /// </summary>
         private object thisLock = new object();
         public async Task<bool> Vsaveset(string VarName, string value)
