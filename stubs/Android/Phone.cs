@@ -4,12 +4,16 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Http;
 using System.Reflection;
 using System.Threading;
 using System.Xml.Linq;
 using Android.App;
 using Android.Content;
 using Android.OS;
+
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("Device")]
 
 namespace AndroidStandIn
 {
@@ -50,9 +54,14 @@ namespace AndroidStandIn
             Environment.SetEnvironmentVariable("HOME", Path.Combine(dir, "files"));
         }
 
+        /// <summary>The network the phone reaches when online: the proxy of the replacement servers.</summary>
+        public static IWebProxy Network;
+        static readonly IWebProxy NoNetwork = new WebProxy("http://127.0.0.1:9");
+
         public static void SetOnline(bool online)
         {
             Online = online;
+            HttpClient.DefaultProxy = WebRequest.DefaultWebProxy = online ? Network : NoNetwork;
             Post(Xamarin.Essentials.Connectivity.RaiseChanged);
         }
 
@@ -68,8 +77,10 @@ namespace AndroidStandIn
         public static void Run(Action action)
         {
             using var done = new ManualResetEventSlim();
-            Post(() => { try { action(); } finally { done.Set(); } });
+            Exception error = null;
+            Post(() => { try { action(); } catch (Exception e) { error = e; } finally { done.Set(); } });
             done.Wait();
+            if (error != null) throw error;
         }
 
         /// <summary>Starts the activity as the launcher does: a new task on top of the stack.</summary>

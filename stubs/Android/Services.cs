@@ -18,7 +18,7 @@ namespace Android.Locations
         public double Latitude { get; set; }
         public double Longitude { get; set; }
         public double Altitude { get; set; }
-        public override string ToString() => "Location[" + Provider + " " + Latitude + "," + Longitude + " alt=" + Altitude + "]";
+        public override string ToString() => string.Format(System.Globalization.CultureInfo.InvariantCulture, "Location[{0} {1:F6},{2:F6} alt={3}]", Provider, Latitude, Longitude, Altitude);
     }
 }
 
