@@ -545,7 +545,7 @@ namespace AlvaVel.Fragments
 
            
             // When speech is on, the titles of the first two network articles are read aloud, five
-            // seconds apart. The loop assumes the list holds at least two items.
+            // seconds apart; a feed with a single item reads that one.
             if (RSSView.SpeachOn)
             {
                 if (RSSView.MainSpeachOn)
@@ -572,7 +572,7 @@ namespace AlvaVel.Fragments
                                     Speach.Speak(Context, artno1 + RSSOutput[i11].Title);
                                     await Task.Delay(5000);
                                     i11++;
-                                } while (i11 < 2);
+                                } while ((i11 < 2) && (i11 < RSSOutput.Count));
                             }
                         }
 

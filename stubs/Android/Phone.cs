@@ -38,6 +38,19 @@ namespace AndroidStandIn
         public static Application App => app ??= new Application();
         public static Activity Top { get { lock (Activities) return Activities.LastOrDefault(); } }
 
+        /// <summary>A new phone: nothing recorded, no activity, receiver, dialog, permission or position.</summary>
+        public static void Reset()
+        {
+            lock (Records) Records.Clear();
+            lock (Activities) Activities.Clear();
+            lock (Receivers) Receivers.Clear();
+            Android.Gms.Location.FusedLocationProviderClient.Clear();
+            Dialog = null;
+            Granted.Clear();
+            Location = null;
+            Telephony = true;
+        }
+
         public static void Record(string kind, string text)
         {
             var line = kind + " " + text?.Replace("\r", "").Replace("\n", " | ");
@@ -51,7 +64,7 @@ namespace AndroidStandIn
             DataDir = dir;
             Directory.CreateDirectory(Path.Combine(dir, "files"));
             Directory.CreateDirectory(Path.Combine(dir, "shared_prefs"));
-            Environment.SetEnvironmentVariable("HOME", Path.Combine(dir, "files"));
+            Environment.SetEnvironmentVariable("XDG_DOCUMENTS_DIR", Path.Combine(dir, "files"));
         }
 
         /// <summary>The network the phone reaches when online: the proxy of the replacement servers.</summary>

@@ -85,6 +85,11 @@ namespace Android.Gms.Location
             return System.Threading.Tasks.Task.CompletedTask;
         }
 
+        internal static void Clear()
+        {
+            lock (Callbacks) Callbacks.Clear();
+        }
+
         internal static void Deliver(Location location)
         {
             lock (Callbacks) foreach (var c in Callbacks.ToList()) c.OnLocationResult(new LocationResult(location));

@@ -180,10 +180,13 @@ public static class Device
         if (view.Visibility != ViewStates.Visible) return;
         var shows = view.Shows;
         if (view.Id != -1 || !string.IsNullOrEmpty(shows))
+        {
             Console.WriteLine(indent + (view.Id == -1 ? "-" : Phone.ResourceName(view.Id)) + " " + view.GetType().Name + (string.IsNullOrEmpty(shows) ? "" : " " + shows.Replace("\n", " ")));
+            indent += "  ";
+        }
         if (view is GridView grid && grid.Adapter != null)
-            for (int i = 0; i < grid.Adapter.Count; i++) Print(grid.Adapter.GetView(i, null, grid), indent + "  [" + i + "] ");
+            for (int i = 0; i < grid.Adapter.Count; i++) Print(grid.Adapter.GetView(i, null, grid), indent + "[" + i + "] ");
         else if (view is ViewGroup group)
-            foreach (var child in group.ChildViews) Print(child, indent + "  ");
+            foreach (var child in group.ChildViews) Print(child, indent);
     }
 }

@@ -1,0 +1,108 @@
+using System.IO;
+using System.Linq;
+using System.Threading.Tasks;
+using Android.Views;
+using Android.Widget;
+using AlvaVel.Helpers;
+using AndroidStandIn;
+using SQLite;
+using Xunit;
+using static AlvaVel.Tests.AppSession;
+
+namespace AlvaVel.Tests
+{
+    public class ServiceTests
+    {
+        static void OpenSendSMS()
+        {
+            Start("--offline");
+            Assert.True(Until(() => View<ImageView>(Resource.Id.btnSMS)?.Visibility == ViewStates.Visible));
+            Do("tap btnSMS");
+            WaitFor("ACTIVITY start SendSMS");
+        }
+
+        static async Task SavePartner(string name, string deviceID, string phone)
+        {
+            var partners = new DB_Partner();
+            await partners.CreateDB();
+            await partners.SaveToDB(name, deviceID);
+            using var sms = new SQLiteConnection(Path.Combine(Phone.DataDir, "files", "SMSPartnerPDB.db"));
+            sms.CreateTable<SMSDB>();
+            sms.Insert(new SMSDB { Phone = phone, DeviceID = deviceID });
+        }
+
+        [Fact]
+        public async Task SmsGoesToThePartnerFoundByName()
+        {
+            OpenSendSMS();
+            await SavePartner("Anna Beispiel", "dev-anna", "+4916012345");
+            Do("type SMSPartner Anna", "type SMSText \"Bin gleich da\"", "tap SMSSend");
+            WaitFor("SMS to +4916012345 (SIM 0, 1 parts): Bin gleich da");
+        }
+
+        [Theory]
+        [InlineData(false, "TOAST Keine Partnerliste vorhanden.")]
+        [InlineData(true, "TOAST Kein Partner mit dem Namen Bernd gefunden.")]
+        public async Task SmsToAnUnknownPartnerIsNotSent(bool partnerList, string told)
+        {
+            OpenSendSMS();
+            if (partnerList) await SavePartner("Anna Beispiel", "dev-anna", "+4916012345");
+            Do("type SMSPartner Bernd", "tap SMSSend");
+            WaitFor(told);
+            Assert.False(Saw("SMS to"));
+        }
+
+        [Theory]
+        [InlineData("key_text_reply", "Gesendet!")]
+        [InlineData("extra_voice_reply", "Gesendet über Wearable!")]
+        public void ReplyFromANotificationGoesToTheHubs(string key, string title)
+        {
+            Fresh("DeviceID=dev9", "ReceiverID=rec9");
+            Do("service DirectReplyIntent MessageID=7 remote:" + key + "=\"Bin unterwegs " + key + "\"");
+            WaitFor("NOTIFICATION 7 " + title + ": Ihre Nachricht an den Absender wurde gesendet.");
+            Assert.Equal(4, Servers.Notifications.Count(n => n.Body.Contains("DIRECTMSG:rec9:dev9:Bin unterwegs " + key)));
+        }
+
+        [Fact]
+        public void RegistrationApprovalAndDenialGoToThePremiumHubs()
+        {
+            Fresh("DeviceID=dev10", "ReceiverID=rec10");
+            Do("service PregTrue");
+            WaitFor("NOTIFICATION 2 Gesendet!: Die Registrierungsanforderung wurde genehmigt");
+            Do("service PregFalse");
+            WaitFor("NOTIFICATION 2 Gesendet!: Die Registrierungsanforderung wurde abgelehnt!");
+            var success = Servers.Notifications.Where(n => n.Body.Contains("DIRECTMSG:rec10:dev10:SUCCESS")).Select(n => n.Hub + "/" + n.Format);
+            Assert.Equal(new[] { "androidhub/gcm", "newshub/windows" }, success.OrderBy(h => h));
+            Assert.Equal(2, Servers.Notifications.Count(n => n.Body.Contains("DIRECTMSG:rec10:dev10:DENY")));
+        }
+
+        [Fact]
+        public void PushIsLoggedAndReported()
+        {
+            Fresh();
+            Do("push message=Hallo11");
+            WaitFor("LOG D/AZURE-NOTIFICATION-HUBS: Key: message, Value: Hallo11");
+            Assert.True(Until(() => Servers.Messages("euschwerservicebus", "debug").Any(m => m.EndsWith("Push Notification empfangen."))));
+        }
+
+        [Fact]
+        public void TokenRefreshRegistersTheTokenAtTheAndroidHub()
+        {
+            Fresh();
+            Do("token");
+            Assert.True(Until(() => Servers.Registrations.Any(r => r.Hub == "euschwerbandroid" && r.Body.Contains("<GcmRegistrationId>" + Phone.Token + "<"))));
+        }
+
+        [Theory]
+        [InlineData("1", true)]
+        [InlineData("0", false)]
+        public void LocationUpdatesFollowTheSetting(string allow, bool shown)
+        {
+            StartHome("AllowFineLocation=" + allow);
+            WaitFor("LOG D/ServiceConnection: OnServiceConnected Called");
+            if (shown) WaitFor("LOG W/LocationUpdateService: Failed to get location.");
+            Do("location 52.5 13.4");
+            Assert.Equal(shown, Until(() => Saw("TOAST Location[fused 52.500000,13.400000 alt=0]"), 3));
+        }
+    }
+}
