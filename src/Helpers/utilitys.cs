@@ -1,46 +1,14 @@
 using System.Threading.Tasks;
-using Android.App;
-using Android.Content;
 using AlvaVel.Common;
 
 namespace AlvaVel.Helpers
 {
     /// <summary>
-    /// Stores and reads string settings in the "NEUSP" shared preferences file.
+    /// The settings helper of the screens: Vsaveset and Vretrieveset on "NEUSP" as in BW0utilitys,
+    /// and the alarm settings.
     /// </summary>
-    class utilitys
+    class utilitys : BW0utilitys
     {
-        private object thisLock = new object();
-
-        public async Task<bool> Vsaveset(string VarName, string value)
-        {
-            return await Task.Run(() =>
-            {
-                lock (thisLock)
-                {
-                    var prefs = Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess);
-                    var prefEditor = prefs.Edit();
-                    prefEditor.PutString(VarName, value);
-                    prefEditor.Apply();
-                    prefEditor.Commit();
-                    prefEditor.Dispose();
-                    return true;
-                }
-            });
-        }
-
-        /// <summary>
-        /// Returns null when the key has never been saved.
-        /// </summary>
-        public async Task<string> Vretrieveset(string VarName)
-        {
-            return await Task.Run(() =>
-            {
-                var prefs = Application.Context.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess);
-                return prefs.GetString(VarName, null);
-            });
-        }
-
         /// <summary>
         /// Loads the alarm settings into VariablenPublic. A missing text or number becomes "",
         /// and a flag is on only when its value contains "1".

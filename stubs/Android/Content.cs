@@ -65,7 +65,6 @@ namespace Android.Content
         public virtual Res.Resources Resources => new Res.Resources();
         public virtual PM.PackageManager PackageManager => new PM.PackageManager();
         public virtual ContentResolver ContentResolver => new ContentResolver();
-        public virtual Context ApplicationContext => Phone.App;
         internal virtual PM.Permission CheckSelfPermission(string permission) =>
             Phone.Granted.Contains(permission) ? PM.Permission.Granted : PM.Permission.Denied;
     }

@@ -20,7 +20,6 @@ namespace Android.OS
         }
 
         public static Looper MainLooper { get { lock (typeof(Looper)) return main ??= new Looper("main"); } }
-        public static Looper MyLooper() => main != null && main.IsCurrent ? main : null;
         internal bool IsCurrent => Thread.CurrentThread == thread;
         internal void Post(Action action) => queue.Add(action);
 

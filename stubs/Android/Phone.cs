@@ -130,9 +130,6 @@ namespace AndroidStandIn
             if (top) Top?.PerformResume();
         }
 
-        /// <summary>Starts a service of the app by its class name, as the system does for an intent.</summary>
-        public static void StartService(Type service, Intent intent) => App.StartService(intent ?? new Intent(App, service));
-
         // The app's resources: Resource.designer.cs names the ids, the layout and values XML travel in the app assembly.
         static Type designer;
         static Type Designer => designer ??= AppDomain.CurrentDomain.GetAssemblies()

@@ -24,6 +24,9 @@ public static class Device
 
     public static BackendServer Backend;
 
+    // The app's licence checks stay in force: no command sets them.
+    static readonly string[] Licences = { "SMSAllertLicAktive", "ADMLicense", "GeoLicenseAktiv", "TwilioSMSLicense" };
+
     /// <summary>Options: --data DIR (kept between runs), --fresh (start from an empty data folder), --locale de-DE,
     /// --offline, --no-telephony, --size 1080x2400, --android-id ID.</summary>
     public static int Main(string[] args)
@@ -104,6 +107,7 @@ public static class Device
                     Phone.SetLocation(double.Parse(Arg(1), CultureInfo.InvariantCulture), double.Parse(Arg(2), CultureInfo.InvariantCulture),
                         words.Count > 3 ? double.Parse(Arg(3), CultureInfo.InvariantCulture) : 0);
                     break;
+                case "pref" when Licences.Contains(Arg(1)): Console.WriteLine("? licence settings are not set here"); break;
                 case "pref": Phone.App.GetSharedPreferences("NEUSP", FileCreationMode.MultiProcess).Edit().PutString(Arg(1), Arg(2)).Commit(); break;
                 case "service": StartService(Arg(1), words.Skip(2)); break;
                 case "push": OnWorker<Android.Gms.Gcm.GcmListenerService>(s => s.OnMessageReceived("push", Values(words.Skip(1)))); break;
