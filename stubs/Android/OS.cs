@@ -29,7 +29,7 @@ namespace Android.OS
             foreach (var action in queue.GetConsumingEnumerable())
             {
                 try { action(); }
-                catch (Exception e) { Phone.Record("CRASH", e.GetType().Name + ": " + e.Message + " at " + e.StackTrace?.Split('\n')[0].Trim()); }
+                catch (Exception e) { Phone.Record("CRASH", e.GetType().Name + ": " + e.Message + " " + e.StackTrace?.Split('\n')[0].Trim()); }
             }
         }
 

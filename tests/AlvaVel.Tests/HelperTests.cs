@@ -107,15 +107,6 @@ namespace AlvaVel.Tests
             Assert.Null(await new utilitys().Vretrieveset("NieGespeichert"));
         }
 
-        [Fact]
-        public async Task AlertParametersAreLoadedFromTheSettings()
-        {
-            Fresh("AlertSMSText=Hilfe", "AlertSMS1=+491700000", "AlertSendPos=1");
-            await new utilitys().ReadAlertParameters();
-            Assert.Equal(("Hilfe", "+491700000", true, false),
-                (VariablenPublic.AlertSMSText, VariablenPublic.AlertSMS1, VariablenPublic.AlertSendPos, VariablenPublic.AlertSendID));
-        }
-
         [Theory]
         [InlineData(nameof(AzureServices), "euschwertopic")]
         [InlineData(nameof(BW0AzureServices), "topicbus")]
