@@ -204,7 +204,6 @@ namespace Android
     {
         public static class Permission
         {
-            public const string AccessFineLocation = "android.permission.ACCESS_FINE_LOCATION";
             public const string ReceiveSms = "android.permission.RECEIVE_SMS";
             public const string SendSms = "android.permission.SEND_SMS";
         }

@@ -59,7 +59,6 @@ namespace Android.Views
 
         public class LayoutParams : Java.Lang.Object
         {
-            public const int MatchParent = -1;
             public const int WrapContent = -2;
             public LayoutParams(int width, int height) { Width = width; Height = height; }
             public int Width { get; set; }
@@ -234,7 +233,6 @@ namespace Android.Widget
         protected AbsListView(Context context) : base(context) { }
         public event EventHandler<ScrollEventArgs> Scroll;
         public event EventHandler<ScrollStateChangedEventArgs> ScrollStateChanged;
-        internal void OnScroll() => Scroll?.Invoke(this, new ScrollEventArgs(this, 0, 0, 0));
         internal void OnScrollState(ScrollState state) => ScrollStateChanged?.Invoke(this, new ScrollStateChangedEventArgs(this, state));
 
         public class ScrollEventArgs : EventArgs
@@ -367,7 +365,6 @@ namespace Android.Graphics
         public sealed class CompressFormat : Java.Lang.Object
         {
             public static CompressFormat Png { get; } = new CompressFormat();
-            public static CompressFormat Jpeg { get; } = new CompressFormat();
         }
     }
 

@@ -90,6 +90,10 @@ namespace AlvaVel.Tests
             return condition();
         }
 
+        /// <summary>Taps again, as a person would, until the tap shows the text.</summary>
+        public static void TapUntil(string id, string text) =>
+            Assert.True(Until(() => { Do("tap " + id); return Until(() => Saw(text), 1); }), "tap " + id + " never showed " + text);
+
         public static void WaitFor(string text, int seconds = 30) => Assert.True(Until(() => Saw(text), seconds), "not seen: " + text + "\n" + string.Join("\n", Records()));
 
         public static T View<T>(int id) where T : View => Phone.Top?.FindViewById<T>(id);

@@ -29,7 +29,9 @@ namespace AlvaVel.Tests
         {
             StartHome(settings);
             Do("tap navRSSView");
-            Assert.True(Until(() => Saw("DIALOG Bitte warten: lade aktuelle Nachrichten") && Phone.Dialog == null && Grid?.Adapter?.Count == 3), "no news grid");
+            // The reader is set up when it starts reading the titles (speech is on in a new install).
+            WaitFor("SPEAK Unsere neusten Artikel");
+            Assert.Equal(3, Grid.Adapter.Count);
         }
 
         [Fact]

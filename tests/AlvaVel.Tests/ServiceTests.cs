@@ -17,8 +17,7 @@ namespace AlvaVel.Tests
         {
             Start("--offline");
             Assert.True(Until(() => View<ImageView>(Resource.Id.btnSMS)?.Visibility == ViewStates.Visible));
-            Do("tap btnSMS");
-            WaitFor("ACTIVITY start SendSMS");
+            TapUntil("btnSMS", "ACTIVITY start SendSMS");
         }
 
         static async Task SavePartner(string name, string deviceID, string phone)
