@@ -1,7 +1,6 @@
 using System;
 using Android.App;
 using Android.OS;
-using Android.Telephony;
 using Android.Widget;
 using AlvaVel.Helpers;
 
@@ -38,8 +37,7 @@ namespace AlvaVel
             }
             else
             {
-                SmsManager smsManager = SmsManager.Default;
-                smsManager.SendMultipartTextMessage(Phone, null, smsManager.DivideMessage(SMSMessage), null, null);
+                await new SMSServiceFireBase().SendSMS(Phone, SMSMessage, 0);
                 Toast.MakeText(this, "SMS an " + PartnerName + " gesendet.", ToastLength.Long).Show();
             }
         }

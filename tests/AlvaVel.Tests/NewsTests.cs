@@ -6,6 +6,7 @@ using Android.Webkit;
 using Android.Widget;
 using AlvaVel.Common;
 using AlvaVel.Fragments;
+using AlvaVel.Helpers;
 using AndroidStandIn;
 using SQLite;
 using Xunit;
@@ -86,14 +87,31 @@ namespace AlvaVel.Tests
         [Fact]
         public void SpeechOnAOneItemFeedReadsThatItem()
         {
-            var feed = Path.Combine(System.AppContext.BaseDirectory, "data", "www.telrivio.example", "feeds", "einzel");
-            Directory.CreateDirectory(Path.GetDirectoryName(feed));
-            File.WriteAllText(feed, "<rss version=\"2.0\"><channel><item><title>Einzige Meldung</title><link>https://www.telrivio.example/1</link></item></channel></rss>");
+            ServeFeed("einzel", "<item><title>Einzige Meldung</title><link>https://www.telrivio.example/1</link></item>");
             StartHome("SpeachOn=1");
             VariablenPublic.WebURL = "https://www.telrivio.example/feeds/einzel";
             Do("tap navRSSView");
             WaitFor("SPEAK Artikel 1 : Einzige Meldung");
             Assert.False(Until(() => Saw("CRASH"), 6), string.Join("\n", Records()));
+        }
+
+        [Fact]
+        public void FeedItemsTakeThePictureFromTheEnclosureOrTheFirstImage()
+        {
+            Fresh();
+            ServeFeed("bilder", "<item><title>A</title><enclosure url=\"https://www.telrivio.example/a.png\"/><description>&lt;img src=\"https://www.telrivio.example/x.png\"&gt;</description></item>" +
+                "<item><title>B</title><description>Text &lt;img class=\"b\" src=\"https://www.telrivio.example/b.png\"&gt; &lt;img src=\"https://www.telrivio.example/c.png\"&gt;</description></item>");
+            var items = FeedService.GetFeedItems("https://www.telrivio.example/feeds/bilder");
+            Assert.Equal(new[] { "https://www.telrivio.example/a.png", "https://www.telrivio.example/b.png" }, items.Select(i => i.PictureLink));
+            Assert.Empty(FeedService.GetFeedItems("https://www.telrivio.example/feeds/fehlt"));
+        }
+
+        /// <summary>A feed of the test's own, served at https://www.telrivio.example/feeds/NAME.</summary>
+        static void ServeFeed(string name, string items)
+        {
+            var feed = Path.Combine(System.AppContext.BaseDirectory, "data", "www.telrivio.example", "feeds", name);
+            Directory.CreateDirectory(Path.GetDirectoryName(feed));
+            File.WriteAllText(feed, "<rss version=\"2.0\"><channel>" + items + "</channel></rss>");
         }
 
         [Theory]
