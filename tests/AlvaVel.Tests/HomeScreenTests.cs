@@ -15,6 +15,7 @@ namespace AlvaVel.Tests
             Start("--offline", "FLWarnung=1");
             Assert.True(Until(() => View<TextView>(Resource.Id.textmarquee)?.Text.StartsWith("Funktionalität eingeschränkt") == true));
             var warning = View<TextView>(Resource.Id.textView2);
+            Assert.True(Until(() => warning.Visibility == ViewStates.Visible));
             Assert.Equal("NUTZUNG DER APP NUR EINGESCHRÄNKT MÖGLICH", warning.Text);
             Assert.Equal(Color.Red, warning.TextColor);
             Assert.Equal(ViewStates.Visible, View<ImageView>(Resource.Id.btnSMS).Visibility);
@@ -33,7 +34,7 @@ namespace AlvaVel.Tests
             Start(options);
             Assert.True(Until(() => View<WebView>(Resource.Id.webView)?.Visibility == ViewStates.Visible));
             Assert.True(Until(() => View<WebView>(Resource.Id.webView).Shows == "https://www.emergency-app.example/AppManifest/" + page));
-            Assert.Equal(alarmButton, View<ImageButton>(Resource.Id.imageButton).Visibility);
+            Assert.True(Until(() => View<ImageButton>(Resource.Id.imageButton).Visibility == alarmButton));
             WaitFor("AD request");
         }
 
