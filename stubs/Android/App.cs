@@ -67,7 +67,7 @@ namespace Android.App
         }
 
         public void Finish() => Phone.Post(() => Phone.Finish(this));
-        public void FinishAndRemoveTask() => Finish();
+        public void FinishAndRemoveTask() => Phone.Post(Phone.FinishTask);
 
         internal void PerformCreate() => OnCreate(null);
 

@@ -26,7 +26,7 @@ namespace Android.Content
         public virtual ISharedPreferences GetSharedPreferences(string name, FileCreationMode mode) =>
             new SharedPreferences(Path.Combine(Phone.DataDir, "shared_prefs", name + ".xml"));
 
-        public virtual void StartActivity(Intent intent) => Phone.Post(() => Phone.StartActivity(intent));
+        public virtual void StartActivity(Intent intent) => Phone.RequestActivity(intent);
 
         public virtual ComponentName StartService(Intent intent)
         {

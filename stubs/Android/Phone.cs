@@ -43,6 +43,7 @@ namespace AndroidStandIn
         {
             lock (Records) Records.Clear();
             lock (Activities) Activities.Clear();
+            lock (Starting) Starting.Clear();
             lock (Receivers) Receivers.Clear();
             Android.Gms.Location.FusedLocationProviderClient.Clear();
             Dialog = null;
@@ -106,10 +107,29 @@ namespace AndroidStandIn
 
         public static Type LauncherActivity(Assembly app) => app.GetTypes().First(t => t.GetCustomAttribute<ActivityAttribute>()?.MainLauncher == true);
 
+        static readonly List<Intent> Starting = new List<Intent>();
+
+        /// <summary>As the phone's activity manager: the start is taken at once and the activity created on the main thread.
+        /// ClearTop drops a start of the same activity that is still waiting, with every start after it.</summary>
+        internal static void RequestActivity(Intent intent)
+        {
+            lock (Starting)
+            {
+                int same = intent.Flags.HasFlag(ActivityFlags.ClearTop) ? Starting.FindIndex(i => i.Component == intent.Component) : -1;
+                if (same >= 0) Starting.RemoveRange(same, Starting.Count - same);
+                Starting.Add(intent);
+            }
+            Post(() => { lock (Starting) if (!Starting.Remove(intent)) return; StartActivity(intent); });
+        }
+
         internal static Activity StartActivity(Intent intent)
         {
             var previous = Top;
             previous?.PerformPause();
+            // ClearTop without SingleTop: the running instance and every activity above it end, then a new one is created.
+            int running;
+            lock (Activities) running = intent.Flags.HasFlag(ActivityFlags.ClearTop) ? Activities.FindIndex(a => a.GetType() == intent.Component) : -1;
+            while (running >= 0 && Activities.Count > running) Remove(Top);
             var activity = (Activity)Activator.CreateInstance(intent.Component);
             activity.Intent = intent;
             lock (Activities) Activities.Add(activity);
@@ -124,10 +144,22 @@ namespace AndroidStandIn
             if (!Activities.Contains(activity)) return;
             bool top = activity == Top;
             if (top) activity.PerformPause();
+            Remove(activity);
+            if (top) Top?.PerformResume();
+        }
+
+        /// <summary>Ends every activity of the app's task, the top one first.</summary>
+        internal static void FinishTask()
+        {
+            Top?.PerformPause();
+            while (Top != null) Remove(Top);
+        }
+
+        static void Remove(Activity activity)
+        {
             activity.PerformDestroy();
             lock (Activities) Activities.Remove(activity);
             Record("ACTIVITY", "finish " + activity.GetType().Name);
-            if (top) Top?.PerformResume();
         }
 
         // The app's resources: Resource.designer.cs names the ids, the layout and values XML travel in the app assembly.

@@ -38,6 +38,7 @@ namespace AlvaVel.Tests
         {
             VariablenPublic.Timer?.Dispose();
             VariablenPublic.Rtimer?.Dispose();
+            Phone.Run(() => { }); // what the last test left on the main thread ends first
             Phone.Reset();
             // The app's static values start over, as in a new process.
             foreach (var field in Initial) field.Key.SetValue(null, field.Value);
