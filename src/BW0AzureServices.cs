@@ -5,6 +5,7 @@ using System.Net;
 using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using System.Text;
+using System.Web;
 using System.Threading.Tasks;
 
 namespace AlvaVel
@@ -39,23 +40,21 @@ namespace AlvaVel
             Boolean SendSwitch = true;
 
             // Both settings come back null when they were never saved; the debug branch below then
-            // keeps SendSwitch true and posts the message unprefixed with the current field
-            // values.
+            // keeps SendSwitch true and posts the message unprefixed to the debug namespace.
             var SRNummer = await _utils.Vretrieveset("SRNummer");
             var DebSw = await _utils.Vretrieveset("DebugSwitch");
 
             // Debugmeldung zur Verfügung abschicken
             if (QueueName.Contains("debug"))
             {
+                serviceNameSpace = "debugbus";
+                connectionString = "Endpoint=sb://debugbus.servicebus.windows.net/;SharedAccessKeyName=ListinerSend;SharedAccessKey=<debug-bus-key>";
                 if (SRNummer != null && DebSw != null)
                 {
                     if (DebSw.ToString().Contains("1"))
                     {
                         SendSwitch = true;
                         IncommingMSG = SRNummer.ToString() + ": " + IncommingMSG;
-
-                        serviceNameSpace = "debugbus";
-                        connectionString = "Endpoint=sb://debugbus.servicebus.windows.net/;SharedAccessKeyName=ListinerSend;SharedAccessKey=<debug-bus-key>";
                     }
                     else
                     {
@@ -90,9 +89,8 @@ namespace AlvaVel
                     // five-minute client timeout below.
                     var serviceBusPath = "https://" + serviceNameSpace.ToString() + ".servicebus.windows.net/" + QueueName.ToString() + "/messages?timeout=60";
                     var mediaType = "application/atom+xml;type=entry;charset=utf-8";
-                    // A new HttpClient is made on every send and kept in the field; the next call
-                    // replaces it.
-                    httpClient = new HttpClient();
+                    // A new HttpClient is made on every send and released when the send is done.
+                    using var httpClient = new HttpClient();
                     httpClient.Timeout = TimeSpan.FromMinutes(5);
                     // BrokerProperties is a JSON header Service Bus reads as message metadata;
                     // TimeToLive 30 is in seconds.
@@ -102,30 +100,34 @@ namespace AlvaVel
                     httpClient.DefaultRequestHeaders.Add("Authorization", generatedSasToken);
                     httpClient.DefaultRequestHeaders.Add("BrokerProperties", brokerProperties);
                     httpClient.DefaultRequestHeaders.Add("Priority", "High");
-                    // TryAddWithoutValidation is used because HttpClient rejects Content-Type as a
-                    // request header through Add.
-                    httpClient.DefaultRequestHeaders.TryAddWithoutValidation("Content-Type", mediaType);
 
                     var data = new StringContent(messageString, Encoding.UTF8);
+                    // Content-Type is a content header, so it is set on the body.
+                    data.Headers.ContentType = MediaTypeHeaderValue.Parse(mediaType);
 
                     {
                         var resp = await httpClient.PostAsync(serviceBusPath, data);
                         var result = await resp.Content.ReadAsStringAsync();
+                        if (!resp.IsSuccessStatusCode)
+                        {
+                            return false;
+                        }
                     }
                 }
                 catch (HttpRequestException)
                 {
+                    return false;
                 }
                 catch
                 {
+                    return false;
                 }
 
 
             }
 
 
-            // Returns true whether the post succeeded, failed or was skipped, so callers cannot
-            // detect a lost message.
+            // False when the post failed or was refused; a skipped debug message counts as done.
             return true;
         }
 
@@ -175,7 +177,7 @@ namespace AlvaVel
 
         /// <summary>
         /// Pushes the same text to four notification hubs: Windows and Android, each in the paid
-        /// and free edition. Returns false if any of the four throws.
+        /// and free edition. Returns false if any of the four throws or is refused.
         /// </summary>
         public async Task<bool> SendRawNotificationAsync(string toast)
         {
@@ -228,9 +230,8 @@ namespace AlvaVel
                     request.Headers.Add("X-WNS-Type", "wns/raw");
                     var response = await httpClient.SendAsync(request);
                     var result = await response.Content.ReadAsStringAsync();
-                    // SendAsync never returns null; an HTTP error status still counts as success
-                    // here, only exceptions set errFlag.
-                    if (response == null)
+                    // An HTTP error status sets errFlag, as exceptions do.
+                    if (!response.IsSuccessStatusCode)
                     {
                         errFlag = true;
                     }
@@ -262,7 +263,7 @@ namespace AlvaVel
                     request.Headers.Add("X-WNS-Type", "wns/raw");
                     var response = await httpClient.SendAsync(request);
                     var result = await response.Content.ReadAsStringAsync();
-                    if (response == null)
+                    if (!response.IsSuccessStatusCode)
                     {
                         errFlag = true;
                     }
@@ -285,9 +286,9 @@ namespace AlvaVel
                     var generatedSasToken = GetSasToken("androidhub");
                     serviceNameSpace = sN;
                     connectionString = cS;
-                    // The toast text is inserted without JSON escaping, so a quote or backslash in
-                    // it breaks the payload.
-                    var payload = "{\"data\":{\"message\":\"" + toast + "\"}}";
+                    // The toast text is escaped as a JSON string, so a quote or backslash in it
+                    // keeps the payload valid.
+                    var payload = "{\"data\":{\"message\":\"" + HttpUtility.JavaScriptStringEncode(toast) + "\"}}";
 
                     var request = new HttpRequestMessage(HttpMethod.Post, Auri);
 
@@ -300,7 +301,7 @@ namespace AlvaVel
                     request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                     var response = await httpClient.SendAsync(request);
                     var result = await response.Content.ReadAsStringAsync();
-                    if (response == null)
+                    if (!response.IsSuccessStatusCode)
                     {
                         errFlag = true;
                     }
@@ -323,7 +324,7 @@ namespace AlvaVel
                     var generatedSasToken = GetSasToken("androidfreehub");
                     serviceNameSpace = sN;
                     connectionString = cS;
-                    var payload = "{\"data\":{\"message\":\"" + toast + "\"}}";
+                    var payload = "{\"data\":{\"message\":\"" + HttpUtility.JavaScriptStringEncode(toast) + "\"}}";
 
                     var request = new HttpRequestMessage(HttpMethod.Post, Aurif);
 
@@ -334,7 +335,7 @@ namespace AlvaVel
                     request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                     var response = await httpClient.SendAsync(request);
                     var result = await response.Content.ReadAsStringAsync();
-                    if (response == null)
+                    if (!response.IsSuccessStatusCode)
                     {
                         errFlag = true;
                     }
@@ -357,7 +358,7 @@ namespace AlvaVel
 
         /// <summary>
         /// The same send as SendRawNotificationAsync, to the two paid hubs only: Windows and
-        /// Android. Returns false if either throws.
+        /// Android. Returns false if either throws or is refused.
         /// </summary>
         public async Task<bool> SendRawNotificationPremiumAsync(string toast)
         {
@@ -365,12 +366,13 @@ namespace AlvaVel
             string AconnStr = "Endpoint=sb://androidhub.servicebus.windows.net/;SharedAccessKeyName=Listen2018;SharedAccessKey=<android-hub-key>";
 
             bool wFlag = await SendToHubAsync("newshub", connStlive, "windows", toast);
-            bool aFlag = await SendToHubAsync("androidhub", AconnStr, "gcm", "{\"data\":{\"message\":\"" + toast + "\"}}");
+            bool aFlag = await SendToHubAsync("androidhub", AconnStr, "gcm", "{\"data\":{\"message\":\"" + HttpUtility.JavaScriptStringEncode(toast) + "\"}}");
             return wFlag && aFlag;
         }
 
         /// <summary>
-        /// Posts one notification to one hub, signed like the sends above; false if it throws.
+        /// Posts one notification to one hub, signed like the sends above; false if it throws or
+        /// the hub refuses it.
         /// </summary>
         private async Task<bool> SendToHubAsync(string hub, string hubConnectionString, string format, string payload)
         {
@@ -400,13 +402,13 @@ namespace AlvaVel
                     }
                     var response = await httpClient.SendAsync(request);
                     var result = await response.Content.ReadAsStringAsync();
+                    return response.IsSuccessStatusCode;
                 }
             }
             catch
             {
                 return false;
             }
-            return true;
         }
     }
 }

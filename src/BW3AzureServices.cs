@@ -3,6 +3,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using System.Text;
+using System.Web;
 using System.Linq;
 using System.Net;
 using System.Security.Cryptography;
@@ -25,10 +26,10 @@ namespace AlvaVel
         private string subscriptionName = "GeoDeviceMonitor";
 
         /// <summary>
-        /// Always returns true, even when sending is skipped or the request fails. Queue names
-        /// containing "debug" are sent only when DebugSwitch contains "1", and then the SRNummer
-        /// setting is prefixed to the message. If either setting is missing, the debug message is
-        /// sent without a prefix.
+        /// Returns false when the request fails or is refused, true when it is sent or skipped.
+        /// Queue names containing "debug" are sent only when DebugSwitch contains "1", and then
+        /// the SRNummer setting is prefixed to the message. If either setting is missing, the
+        /// debug message is sent without a prefix.
         /// </summary>
         public async Task<bool> CreateServiceBusMSG(string IncommingMSG, string QueueName)
         {
@@ -39,6 +40,8 @@ namespace AlvaVel
            
             if(QueueName.Contains("debug"))
             {
+                connectionString = _connectionString;
+                serviceNameSpace = "geobusns";
                 if(SRNummer != null && DebugSwitch != null)
                 { 
                     if (DebugSwitch.ToString().Contains("1"))
@@ -80,7 +83,7 @@ namespace AlvaVel
                     string uri = "https://" + serviceNameSpace + ".servicebus.windows.net/" + QueueName + "/messages?timeout=60";
                     string contentType = "application/atom+xml;type=entry;charset=utf-8";
 
-                    httpClient = new HttpClient();
+                    using var httpClient = new HttpClient();
                     httpClient.Timeout = TimeSpan.FromMinutes(5);
                     // TimeToLive is in seconds, so unread messages expire after 30 seconds.
                     string brokerProperties = "{ \"State\":\"Active\",\"TimeToLive\":30}";
@@ -91,19 +94,22 @@ namespace AlvaVel
                     httpClient.DefaultRequestHeaders.Add("Authorization", SaSToken);
                     httpClient.DefaultRequestHeaders.Add("BrokerProperties", brokerProperties);
                     httpClient.DefaultRequestHeaders.Add("Priority", "High");
-                    httpClient.DefaultRequestHeaders.TryAddWithoutValidation("Content-Type", contentType);
 
                     var content = new StringContent(Msg, Encoding.UTF8);
-                    // The response is read but not inspected. Any exception is swallowed by the
-                    // catches below, so callers cannot tell whether the send worked.
+                    // Content-Type is a content header, so it is set on the body.
+                    content.Headers.ContentType = MediaTypeHeaderValue.Parse(contentType);
+                    // An error status or an exception makes the result false.
                     var response = await httpClient.PostAsync(uri, content);
                     var responseString = await response.Content.ReadAsStringAsync();
+                    if (!response.IsSuccessStatusCode) { return false; }
                 }
                 catch (HttpRequestException)
                 {
+                    return false;
                 }
                 catch (Exception)
                 {
+                    return false;
                 }
             }
             return true;
@@ -129,7 +135,7 @@ namespace AlvaVel
             // Unix seconds 20 minutes ahead. For example, if now is 1,700,000,000 the result is
             // 1,700,001,200.
             int expiry = (int)DateTime.UtcNow.AddMinutes(20).Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
-            string signature = GetSignature(resourceUri, SharedAccessKey);
+            string signature = GetSignature(resourceUri, SharedAccessKey, expiry);
             return string.Format("SharedAccessSignature sr={0}&sig={1}&se={2}&skn={3}",
                 WebUtility.UrlEncode(resourceUri),
                 WebUtility.UrlEncode(signature),
@@ -137,13 +143,8 @@ namespace AlvaVel
                 SharedAccessKeyName);
         }
 
-        static string GetSignature(string url, string key)
+        static string GetSignature(string url, string key, int expiry)
         {
-            var minutesToAdd = 20;
-            var origin = new DateTime(1970, 1, 1);
-            var diff = DateTime.UtcNow.AddMinutes(minutesToAdd) - origin;
-            int expiry = (int)diff.TotalSeconds;
-
             // The signed text is the URL-encoded resource URI, a newline, then the expiry in
             // seconds.
             string stringToSign = WebUtility.UrlEncode(url) + "\n" + expiry;
@@ -160,7 +161,7 @@ namespace AlvaVel
         /// <summary>
         /// Posts the text to four notification hubs: two as raw WNS and two as GCM JSON. Each hub
         /// has its own try, so one failure does not stop the others. Returns false if any attempt
-        /// threw.
+        /// threw or was refused.
         /// </summary>
         public async Task<bool> SendRawNotificationAsync(String toast)
         {
@@ -199,9 +200,8 @@ namespace AlvaVel
                     requesti.Headers.Add("X-WNS-Type", "wns/raw");
                     var response = await httpClient.SendAsync(requesti);
                     var result = await response.Content.ReadAsStringAsync();
-                    // SendAsync does not return null here. A non-success status code does not set
-                    // errFlag.
-                    if (response == null) { errFlag = true;  }
+                    // A non-success status code sets errFlag.
+                    if (!response.IsSuccessStatusCode) { errFlag = true;  }
                 }
             }
             catch
@@ -227,7 +227,7 @@ namespace AlvaVel
                     request.Headers.Add("X-WNS-Type", "wns/raw");
                     var response = await httpClient.SendAsync(request);
                     var result = await response.Content.ReadAsStringAsync();
-                    if (response == null) { errFlag = true; }
+                    if (!response.IsSuccessStatusCode) { errFlag = true; }
                 }
             }
             catch
@@ -246,9 +246,8 @@ namespace AlvaVel
                     var SaSToken = GetSasToken("hubthree");
                     serviceNameSpace = tserviceNNameSpace;
                     connectionString = tConnectionString;
-                    // The text is inserted into the JSON without escaping, so a quote or backslash
-                    // in it yields invalid JSON.
-                    string SToast = @"{""data"":{""message"":""" + toast + @"""}}";
+                    // The text is escaped as a JSON string, so a quote or backslash keeps it valid.
+                    string SToast = @"{""data"":{""message"":""" + HttpUtility.JavaScriptStringEncode(toast) + @"""}}";
                     var request = new HttpRequestMessage(HttpMethod.Post, Auri);
                     request.Content = new StringContent(SToast);
                     request.Headers.Add("Authorization", SaSToken);
@@ -257,7 +256,7 @@ namespace AlvaVel
 
                     var response = await httpClient.SendAsync(request);
                     var result = await response.Content.ReadAsStringAsync();
-                    if (response == null) { errFlag = true;  }
+                    if (!response.IsSuccessStatusCode) { errFlag = true;  }
                 }
             }
             catch
@@ -275,7 +274,7 @@ namespace AlvaVel
                     var SaSToken = GetSasToken("hubfour");
                     serviceNameSpace = tserviceNNameSpace;
                     connectionString = tConnectionString;
-                    string SToast = @"{""data"":{""message"":""" + toast + @"""}}";
+                    string SToast = @"{""data"":{""message"":""" + HttpUtility.JavaScriptStringEncode(toast) + @"""}}";
                     var request = new HttpRequestMessage(HttpMethod.Post, Aurif);
                     request.Content = new StringContent(SToast);
                     request.Headers.Add("Authorization", SaSToken);
@@ -284,7 +283,7 @@ namespace AlvaVel
 
                     var response = await httpClient.SendAsync(request);
                     var result = await response.Content.ReadAsStringAsync();
-                    if (response == null) { errFlag = true; }
+                    if (!response.IsSuccessStatusCode) { errFlag = true; }
                 }
             }
             catch

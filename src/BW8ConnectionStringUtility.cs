@@ -19,10 +19,7 @@ namespace AlvaVel
             {
                 if (parts[i].StartsWith("Endpoint")) Endpoint = "https" + parts[i].Substring(11);
                 if (parts[i].StartsWith("SharedAccessKeyName")) SasKeyName = parts[i].Substring(20);
-                // "SharedAccessKeyName" also starts with "SharedAccessKey"; its segment is then
-                // kept in SasKeyName, since the Substring(16) result is replaced by the true key
-                // segment only when that comes later.
-                if (parts[i].StartsWith("SharedAccessKey")) SasKeyValue = parts[i].Substring(16);
+                if (parts[i].StartsWith("SharedAccessKey=")) SasKeyValue = parts[i].Substring(16);
             }
         }
     }

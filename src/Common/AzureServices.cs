@@ -6,6 +6,7 @@ using System.Net.NetworkInformation;
 using System.Security.Cryptography;
 using System.Threading.Tasks;
 using System.Text;
+using System.Web;
 using System.Linq;
 using AlvaVel.Helpers;
 using xForms = global::Xamarin.Forms;
@@ -37,9 +38,10 @@ namespace AlvaVel.Common
         private HttpClient httpClient;
 
         /// <summary>
-        /// QueueName picks both the path and the credentials. Names containing "debug" use the geo
-        /// namespace, names containing "emergency" use the emergency entity, and all others use the
-        /// topic namespace.
+        /// QueueName picks both the path and the credentials. Names containing "debug" use the
+        /// namespace of _connectionString, names containing "emergency" use the emergency entity,
+        /// and all others use the topic namespace. Returns false when the send fails or the
+        /// service refuses it.
         /// </summary>
         public async Task<bool> CreateServiceBusMSG(string IncommingMSG, string QueueName)
         {
@@ -53,6 +55,8 @@ namespace AlvaVel.Common
 
             if (QueueName.Contains("debug"))
             {
+                connectionString = _connectionString;
+                serviceNameSpace = "euschwerservicebus";
                 // If either setting is missing, SendSwitch stays true and the debug message is
                 // sent without the number prefix.
                 if (SRTemp != null && DebSwitchTemp != null)
@@ -72,8 +76,8 @@ namespace AlvaVel.Common
             else
             {
                
-                // This overwrites the instance fields and does not restore them. Every later token
-                // from this object uses this namespace until another branch sets it again.
+                // This overwrites the instance fields and does not restore them; the debug branch
+                // sets its own namespace again.
                 connectionString = "Endpoint=sb://euschwertopic.servicebus.windows.net/;SharedAccessKeyName=SenderListner;SharedAccessKey=<shared-access-key>;EntityPath=geo1";
                 serviceNameSpace = "euschwertopic";
 
@@ -108,8 +112,8 @@ namespace AlvaVel.Common
                     
                     var atompub = "application/atom+xml;type=entry;charset=utf-8";
 
-                    // Instantiate the HTTP client object
-                    httpClient = new HttpClient();
+                    // Instantiate the HTTP client object, released when the send is done
+                    using var httpClient = new HttpClient();
                     // A fresh client is made on every call, and the 5-minute limit applies to each
                     // request.
                     httpClient.Timeout = TimeSpan.FromMinutes(5);
@@ -122,9 +126,6 @@ namespace AlvaVel.Common
                     httpClient.DefaultRequestHeaders.Add("Authorization", SasToken);
                     httpClient.DefaultRequestHeaders.Add("BrokerProperties", brokerProperties);
                     httpClient.DefaultRequestHeaders.Add("Priority", "High");
-                    // Content-Type is a content header. Add on the request headers would throw, so
-                    // it is added without validation.
-                    httpClient.DefaultRequestHeaders.TryAddWithoutValidation("Content-Type", atompub);
                     
                         
                         
@@ -133,24 +134,28 @@ namespace AlvaVel.Common
 
                     // Construct the body of the message to be sent
                     var stringContent = new StringContent(strmess, Encoding.UTF8);
+                    // Content-Type is a content header, so it is set on the body.
+                    stringContent.Headers.ContentType = MediaTypeHeaderValue.Parse(atompub);
 
                     // Send the HTTP POST request
                     var httpResponseMessage = await httpClient.PostAsync(url, stringContent);
 
-                    // The response is read but not checked. Only an HttpRequestException makes
-                    // this method return false.
+                    // An error status means that nothing was queued.
                     var responseBody = await httpResponseMessage.Content.ReadAsStringAsync();
+                    if (!httpResponseMessage.IsSuccessStatusCode)
+                    {
+                        return false;
+                    }
                    
                 }
                 catch (HttpRequestException e)
                 {
-                    // A network failure returns false. Any other exception falls to the next catch
-                    // and the method still returns true.
+                    // A network failure returns false, and so does any other exception below.
                     return false;
                 }
                 catch
                 {
-
+                    return false;
                 }
 
             }
@@ -181,7 +186,7 @@ namespace AlvaVel.Common
             // UTC gives 1200.
             var expiresOn = (int)expiresOnDate.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
 
-            var signature = GetSignature(targetUri, SharedAccessKey);
+            var signature = GetSignature(targetUri, SharedAccessKey, expiresOn);
             var sasToken = string.Format("SharedAccessSignature sr={0}&sig={1}&se={2}&skn={3}",
                 WebUtility.UrlEncode(targetUri), WebUtility.UrlEncode(signature), expiresOn, SharedAccessKeyName);
 
@@ -189,14 +194,9 @@ namespace AlvaVel.Common
         }
 
         // returns the hash of the url.
-        private static string GetSignature(string url, string key)
+        private static string GetSignature(string url, string key, int expiresOn)
         {
-            // This expiry is computed apart from the "se" value in GetSasToken. Both take UtcNow
-            // plus 20 minutes, so the signed string and the token agree only when both clock reads
-            // fall in the same second.
-            var expiresOnDate = DateTime.UtcNow;
-            expiresOnDate = expiresOnDate.AddMinutes(20);
-            var expiresOn = (int)expiresOnDate.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
+            // The expiry is the "se" value of the token from GetSasToken, so both agree.
             var encodedUri = WebUtility.UrlEncode(url);
             // The string to sign is the URL-encoded resource URI, a newline, then the expiry in
             // seconds.
@@ -273,7 +273,7 @@ namespace AlvaVel.Common
 
                     response = await httpClient.SendAsync(httpRequest);
                     var content = await response.Content.ReadAsStringAsync();
-                    if (response == null)
+                    if (!response.IsSuccessStatusCode)
                     {
                         errFlag = true;
                     }
@@ -315,7 +315,7 @@ namespace AlvaVel.Common
                    
                     response = await httpClient.SendAsync(httpRequest);
                     var content = await response.Content.ReadAsStringAsync();
-                    if (response == null)
+                    if (!response.IsSuccessStatusCode)
                     {
                         errFlag = true;
                     }
@@ -347,9 +347,8 @@ namespace AlvaVel.Common
                     serviceNameSpace = ContxserviceNameSpace;
                     connectionString = ContxconnectionString;
 
-                    // The toast is inserted into the JSON as it stands, so it must hold no quotes
-                    // or backslashes.
-                    var toastText = "{\"data\":{\"message\":\"" + toast + "\"}}";
+                    // The toast is escaped as a JSON string, so quotes or backslashes keep the payload valid.
+                    var toastText = "{\"data\":{\"message\":\"" + HttpUtility.JavaScriptStringEncode(toast) + "\"}}";
                     // Create and send HTTP POST.
                     var httpRequest = new HttpRequestMessage(HttpMethod.Post, Auri);
                     httpRequest.Content = new StringContent(toastText);
@@ -360,7 +359,7 @@ namespace AlvaVel.Common
 
                     response = await httpClient.SendAsync(httpRequest);
                     var content = await response.Content.ReadAsStringAsync();
-                    if (response == null)
+                    if (!response.IsSuccessStatusCode)
                     {
                         errFlag = true;
                     }
@@ -391,7 +390,7 @@ namespace AlvaVel.Common
                     serviceNameSpace = ContxserviceNameSpace;
                     connectionString = ContxconnectionString;
 
-                    var toastText = "{\"data\":{\"message\":\"" + toast + "\"}}";
+                    var toastText = "{\"data\":{\"message\":\"" + HttpUtility.JavaScriptStringEncode(toast) + "\"}}";
                     // Create and send HTTP POST.
                     var httpRequest = new HttpRequestMessage(HttpMethod.Post, Aurif);
                     httpRequest.Content = new StringContent(toastText);
@@ -402,7 +401,7 @@ namespace AlvaVel.Common
 
                     response = await httpClient.SendAsync(httpRequest);
                     var content = await response.Content.ReadAsStringAsync();
-                    if (response == null)
+                    if (!response.IsSuccessStatusCode)
                     {
                         errFlag = true;
                     }
@@ -414,8 +413,7 @@ namespace AlvaVel.Common
             }
 
 
-            // The result is false if any of the four sends threw. Otherwise it is true, whatever
-            // status codes came back.
+            // The result is false if any of the four sends threw or was refused by its hub.
             if (errFlag)
             {
                 return false;
@@ -451,10 +449,7 @@ namespace AlvaVel.Common
                     SasKeyName = parts[i].Substring(20);
                 }
 
-                // "SharedAccessKeyName=..." also matches this prefix and briefly sets a wrong
-                // value. The real key part comes after the name in every string here, so it
-                // overwrites that value. Keep that order.
-                if (parts[i].StartsWith("SharedAccessKey"))
+                if (parts[i].StartsWith("SharedAccessKey="))
                 {
                     // 16 is the length of "SharedAccessKey=".
                     SasKeyValue = parts[i].Substring(16);

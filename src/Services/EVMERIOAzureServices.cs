@@ -8,6 +8,7 @@ using System.Net.Http.Headers;
 using System.Runtime.CompilerServices;
 using System.Security.Cryptography;
 using System.Text;
+using System.Web;
 using System.Threading.Tasks;
 using System.Linq;
 using System.Threading;
@@ -77,8 +78,8 @@ namespace AlvaVel.Services
                 connectionString = "Endpoint=sb://euschwertopic.servicebus.windows.net/;SharedAccessKeyName=SendListner;SharedAccessKey=<SERVICEBUS_EMERGENCY_KEY>;EntityPath=emergency";
                 serviceNameSpace = "euschwertopic";
             }
-            // The method returns true whether the message was sent, skipped or failed. Callers
-            // cannot tell these cases apart from the result.
+            // The method returns false when the send fails or is refused, and true when the
+            // message was sent or skipped.
             if (SendSwitch)
             {
                 try
@@ -93,7 +94,7 @@ namespace AlvaVel.Services
 
                     string contentType = "application/atom+xml;type=entry;charset=utf-8";
 
-                    httpClient = new HttpClient();
+                    using var httpClient = new HttpClient();
                     httpClient.Timeout = TimeSpan.FromMinutes(5);
 
                     // BrokerProperties sets the message TimeToLive to 30 seconds, so a message
@@ -105,28 +106,31 @@ namespace AlvaVel.Services
                     // the connectionString and serviceNameSpace fields they set.
                     string SASSToken = GetSasToken(QueueName);
 
-                    // The header set is cleared first because the httpClient field is shared
-                    // across calls.
+                    // The header set is cleared first.
                     httpClient.DefaultRequestHeaders.Clear();
                     httpClient.DefaultRequestHeaders.Add("Authorization", SASSToken);
                     httpClient.DefaultRequestHeaders.Add("BrokerProperties", TimerValues);
                     httpClient.DefaultRequestHeaders.Add("Priority", "High");
-                    httpClient.DefaultRequestHeaders.TryAddWithoutValidation("Content-Type", contentType);
 
 
                     StringContent content = new StringContent(IM, Encoding.UTF8);
+                    // Content-Type is a content header, so it is set on the body.
+                    content.Headers.ContentType = MediaTypeHeaderValue.Parse(contentType);
 
                     // execute the task
                     var response = await httpClient.PostAsync(postUri, content);
 
                     var responseString = await response.Content.ReadAsStringAsync();
+                    if (!response.IsSuccessStatusCode)
+                        return false;
                 }
                 catch (HttpRequestException)
                 {                   
-                                     
+                    return false;
                 }
                 catch
                 {                                      
+                    return false;
                 }
             }                                       
             return true;
@@ -149,9 +153,8 @@ namespace AlvaVel.Services
             DateTime date = DateTime.UtcNow.AddMinutes(20);
             var expiresOnUnixEpoch = (int)date.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
 
-            // GetSignature computes its own expiry time. The signed "se" value and the one in the
-            // token match only if both calls fall within the same second.
-            var signature = GetSignature(uri, SharedAccessKey);
+            // GetSignature signs this expiry, so the signed "se" value and the token's agree.
+            var signature = GetSignature(uri, SharedAccessKey, expiresOnUnixEpoch);
 
             return $"SharedAccessSignature sr={WebUtility.UrlEncode(uri)}&sig={WebUtility.UrlEncode(signature)}&se={expiresOnUnixEpoch}&skn={SharedAccessKeyName}";
         }
@@ -161,12 +164,9 @@ namespace AlvaVel.Services
         /// This is an HMAC-SHA256 over the URL-encoded resource URI, a newline, and the expiry
         /// time. The result is base64 encoded.
         /// </summary>
-        static string GetSignature(string url, string key)
+        static string GetSignature(string url, string key, int expiresOnUnixEpoch)
         {
-            // generate a signature
-            // set token life time to 20 minutes
-            DateTime date = DateTime.UtcNow.AddMinutes(20);
-            var expiresOnUnixEpoch = (int)date.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
+            // generate a signature for the token's life time
 
             // generate the string to hash 
             var stringToSign = WebUtility.UrlEncode(url) + "\n" + expiresOnUnixEpoch;
@@ -189,7 +189,7 @@ namespace AlvaVel.Services
             /// <summary>
             /// The same payload is sent to four notification hubs: premium and free as WNS raw, and
             /// the two Android hubs as GCM JSON. Each send has its own try block, so one failure
-            /// does not stop the others. The method returns false if any send throws.
+            /// does not stop the others. The method returns false if any send throws or is refused.
             /// </summary>
             public async Task<bool> SendRawNotificationAsync(string toast)
             {
@@ -245,7 +245,7 @@ namespace AlvaVel.Services
                     var response = await httpClient.SendAsync(requestMessage);
                     var responseString = await response.Content.ReadAsStringAsync();
 
-                    if (response == null)
+                    if (!response.IsSuccessStatusCode)
                     {
                         errFlag = true;
                     }
@@ -284,7 +284,7 @@ namespace AlvaVel.Services
                     var response = await httpClient.SendAsync(requestMessage);
                     var responseString = await response.Content.ReadAsStringAsync();
 
-                    if (response == null)
+                    if (!response.IsSuccessStatusCode)
                     {
                         errFlag = true;
                     }
@@ -308,9 +308,9 @@ namespace AlvaVel.Services
 
                     serviceNameSpace = st2;
                     connectionString = st1;
-                    // The toast text is put into the JSON without escaping, so a quote or
-                    // backslash in it makes the payload invalid.
-                    string payloadA = "{\"data\":{\"message\":\"" + toast + "\"}}";
+                    // The toast text is escaped as a JSON string, so a quote or backslash in it
+                    // keeps the payload valid.
+                    string payloadA = "{\"data\":{\"message\":\"" + HttpUtility.JavaScriptStringEncode(toast) + "\"}}";
 
                     var requestMessage = new HttpRequestMessage(HttpMethod.Post, Auri);
                     requestMessage.Content = new StringContent(payloadA);
@@ -322,7 +322,7 @@ namespace AlvaVel.Services
                     var response = await httpClient.SendAsync(requestMessage);
                     var responseString = await response.Content.ReadAsStringAsync();
 
-                    if (response == null)
+                    if (!response.IsSuccessStatusCode)
                     {
                         errFlag = true;
                     }
@@ -346,7 +346,7 @@ namespace AlvaVel.Services
 
                     serviceNameSpace = st2;
                     connectionString = st1;
-                    string payloadA = "{\"data\":{\"message\":\"" + toast + "\"}}";
+                    string payloadA = "{\"data\":{\"message\":\"" + HttpUtility.JavaScriptStringEncode(toast) + "\"}}";
 
                     var requestMessage = new HttpRequestMessage(HttpMethod.Post, Aurif);
                     requestMessage.Content = new StringContent(payloadA);
@@ -358,7 +358,7 @@ namespace AlvaVel.Services
                     var response = await httpClient.SendAsync(requestMessage);
                     var responseString = await response.Content.ReadAsStringAsync();
 
-                    if (response == null )
+                    if (!response.IsSuccessStatusCode)
                     {
                         errFlag = true;
                     }

@@ -25,10 +25,7 @@ namespace AlvaVel.Services
                 {
                     this.SasKeyName = part.Substring(20);
                 }
-                // This also matches "SharedAccessKeyName", but that part's value is overwritten
-                // here with "Name=..." unless the real key part comes later. In the shown strings
-                // it does.
-                if (part.StartsWith("SharedAccessKey"))
+                if (part.StartsWith("SharedAccessKey="))
                 {
                     this.SasKeyValue = part.Substring(16);
                 }

@@ -4,6 +4,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Security.Cryptography;
 using System.Text;
+using System.Web;
 using System.Threading.Tasks;
 using Android.App;
 using Android.Content;
@@ -35,9 +36,8 @@ namespace AlvaVel.Services
         public string SharedAccessKey { get; set; }
         HttpClient httpClient;
         /// <summary>
-        /// Always returns true. Send failures are swallowed, so callers cannot tell whether a
-        /// message was delivered. The connection fields chosen here stay set on the instance after
-        /// the call returns.
+        /// Returns false when the send fails or is refused, true when it is sent or skipped. The
+        /// connection fields chosen here stay set on the instance after the call returns.
         /// </summary>
         public async Task<bool> CreateServiceBusMSG(String IncommingMSG, String QueueName)
         {
@@ -120,7 +120,7 @@ namespace AlvaVel.Services
                 
                     String contentType = "application/atom+xml;type=entry;charset=utf-8";
 
-                    httpClient = new HttpClient();
+                    using var httpClient = new HttpClient();
                     httpClient.Timeout = TimeSpan.FromMinutes(5);
                     // The broker's TimeToLive is 30 seconds, so a queued message that nobody reads
                     // within that time expires.
@@ -128,25 +128,30 @@ namespace AlvaVel.Services
 
                     var SASToken = GetSasToken(QueueName);
 
-                    // The shared field httpClient is replaced on every call, and its headers are
-                    // cleared before the new token is added.
+                    // A new client is made on every call, and its headers are cleared before the
+                    // new token is added.
                     httpClient.DefaultRequestHeaders.Clear();
                     httpClient.DefaultRequestHeaders.Add("Authorization", SASToken);
                     httpClient.DefaultRequestHeaders.Add("BrokerProperties", brokerProperties);
                     httpClient.DefaultRequestHeaders.Add("Priority", "High");
-                    httpClient.DefaultRequestHeaders.TryAddWithoutValidation("Content-Type", contentType);
                     var content = new StringContent(jsonContent, Encoding.UTF8);
+                    // Content-Type is a content header, so it is set on the body.
+                    content.Headers.ContentType = MediaTypeHeaderValue.Parse(contentType);
                     var result = await httpClient.PostAsync(uri, content);
                     var content2 = await result.Content.ReadAsStringAsync();
+                    if (!result.IsSuccessStatusCode)
+                    {
+                        return false;
+                    }
 
                 }
                 catch (HttpRequestException)
                 {
-                   
+                    return false;
                 }
                 catch
                 {
-                    
+                    return false;
                 }
             }
             
@@ -172,18 +177,14 @@ namespace AlvaVel.Services
             var timespan = DateTime.UtcNow;
             timespan = timespan.AddMinutes(20);
             expireTimeInSeconds = (int)timespan.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
-            signature = GetSignature(resourceUri, SharedAccessKey);
+            signature = GetSignature(resourceUri, SharedAccessKey, expireTimeInSeconds);
 
             // The resource URI and the base64 signature are URL-encoded because both can contain
             // characters that are reserved in a query string.
             return string.Format("SharedAccessSignature sr={0}&sig={1}&se={2}&skn={3}", System.Net.WebUtility.UrlEncode(resourceUri), System.Net.WebUtility.UrlEncode(signature), expireTimeInSeconds, SharedAccessKeyName);
         }
-        private static string GetSignature(string url, string key)
+        private static string GetSignature(string url, string key, int expireTimeInSeconds)
         {
-            int expireTimeInSeconds;
-            var timespan = DateTime.UtcNow;
-            timespan = timespan.AddMinutes(20);
-            expireTimeInSeconds = (int)timespan.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
             // The string to sign is the URL-encoded resource URI, a newline, and the expiry in
             // seconds. It is HMAC-SHA256 signed with the UTF-8 bytes of the key.
             var stringToSign = System.Net.WebUtility.UrlEncode(url) + "\n" + expireTimeInSeconds;
@@ -196,7 +197,7 @@ namespace AlvaVel.Services
         }
         /// <summary>
         /// Posts the same toast to four hubs in turn: two as raw Windows notifications and two as
-        /// gcm data messages. It returns false if any of the four attempts threw.
+        /// gcm data messages. It returns false if any of the four attempts threw or was refused.
         /// </summary>
         public async Task<bool> SendRawNotificationAsync(string toast)
         {
@@ -246,11 +247,11 @@ namespace AlvaVel.Services
                     request.Headers.Add("X-WNS-Type", "wns/raw");
 
 
-                    // HTTP error status codes do not throw here, so only exceptions set errFlag.
+                    // HTTP error status codes do not throw here; they set errFlag as exceptions do.
                     var response = await httpClient.SendAsync(request);
                     await response.Content.ReadAsStringAsync();
 
-                    if (response == null)
+                    if (!response.IsSuccessStatusCode)
                     {
                         errFlag = true;
                     }
@@ -287,7 +288,7 @@ namespace AlvaVel.Services
                     // read response content
                     await response.Content.ReadAsStringAsync();
 
-                    if (response == null)
+                    if (!response.IsSuccessStatusCode)
                     {
                         errFlag = true;
                     }
@@ -315,7 +316,7 @@ namespace AlvaVel.Services
 
                     // The gcm hubs get the toast wrapped in a JSON data/message object. The
                     // Windows hubs get the raw text.
-                    var notif = "{\"data\":{\"message\":\"" + toast + "\"}}";
+                    var notif = "{\"data\":{\"message\":\"" + HttpUtility.JavaScriptStringEncode(toast) + "\"}}";
                         // Android
                         var request = new HttpRequestMessage(HttpMethod.Post, _Aurl);
                         request.Content = new StringContent(notif);
@@ -324,7 +325,7 @@ namespace AlvaVel.Services
                         request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                         var response = await httpClient.SendAsync(request);
                         await response.Content.ReadAsStringAsync();
-                        if (response == null)
+                        if (!response.IsSuccessStatusCode)
                         {
                             errFlag = true;
                         }
@@ -350,7 +351,7 @@ namespace AlvaVel.Services
                         serviceNameSpace = tserviceNameSpace;
                         connectionString = tconnectionString;
 
-                        var notif = "{\"data\":{\"message\":\"" + toast + "\"}}";
+                        var notif = "{\"data\":{\"message\":\"" + HttpUtility.JavaScriptStringEncode(toast) + "\"}}";
                         // Android
                         var request = new HttpRequestMessage(HttpMethod.Post, _Afurl);
                         request.Content = new StringContent(notif);
@@ -359,7 +360,7 @@ namespace AlvaVel.Services
                         request.Content.Headers.ContentType = new MediaTypeHeaderValue("application/json");
                         var response = await httpClient.SendAsync(request);
                         await response.Content.ReadAsStringAsync();
-                        if (response == null)
+                        if (!response.IsSuccessStatusCode)
                         {
                             errFlag = true;
                         }

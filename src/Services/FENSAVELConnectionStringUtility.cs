@@ -27,7 +27,7 @@ namespace AlvaVel.Services
                 }
                     
 
-                if (parts[i].StartsWith("SharedAccessKey"))
+                if (parts[i].StartsWith("SharedAccessKey="))
                 {
                     // 16 is the length of "SharedAccessKey=".
                     this.SasKeyValue = parts[i].Substring(16);

@@ -42,6 +42,9 @@ namespace AlvaVel.Backend
             return DataFile(r);
         }
 
+        // The queues the app's namespaces hold; a send to another entity is refused (404), as on Azure.
+        static readonly string[] Entities = { "geo1", "emergency", "debug" };
+
         // Service Bus (REST send and receive-and-delete) and Notification Hubs (send, registration),
         // namespace = first label of the host. A POST to /{x}/messages with the
         // ServiceBusNotification-Format header is a hub notification, without it a queue message.
@@ -51,6 +54,7 @@ namespace AlvaVel.Backend
             if (r.Method == "POST" && p.Length == 2 && p[1] == "messages")
             {
                 string format = r.Header("ServiceBusNotification-Format");
+                if (format == "" && !Entities.Contains(p[0].ToLowerInvariant())) return Response.Text(404, "MessagingEntityNotFound");
                 lock (gate)
                 {
                     if (format != "") notifications.Add(new Notification(p[0], format, r.Text));

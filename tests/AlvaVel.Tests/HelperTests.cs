@@ -1,11 +1,13 @@
 using System;
 using System.Globalization;
 using System.Linq;
+using System.Text.Json;
 using System.Threading;
 using System.Threading.Tasks;
 using AlvaVel.Common;
 using AlvaVel.Helpers;
 using AlvaVel.Services;
+using AndroidStandIn;
 using Xunit;
 using static AlvaVel.Tests.AppSession;
 
@@ -116,9 +118,19 @@ namespace AlvaVel.Tests
         public async Task QueueMessagesGoToTheEmergencyEntityOfTheirNamespace(string name, string serviceNamespace)
         {
             Fresh();
+            var azure = Converter(name);
             var marker = "APOSITION:" + name;
-            await (Task<bool>)Converter(name).CreateServiceBusMSG(marker, "emergency");
+            Assert.True(await (Task<bool>)azure.CreateServiceBusMSG(marker, "emergency"));
             Assert.Contains(Servers.Messages(serviceNamespace, "emergency"), m => m.EndsWith(":" + marker));
+            // The Android hubs get the text as a JSON string, quotes and backslashes included.
+            var toast = name + ": Bin \"gleich\" da \\";
+            Assert.True(await (Task<bool>)azure.SendRawNotificationAsync(toast));
+            Assert.Equal(2, Servers.Notifications.Count(n => n.Format == "gcm" && n.Body.Contains(":\"" + name + ":")
+                && JsonDocument.Parse(n.Body).RootElement.GetProperty("data").GetProperty("message").GetString() == toast));
+            // A queue the service refuses, or no network: the send reports false.
+            Assert.False(await (Task<bool>)azure.CreateServiceBusMSG(marker, "unbekannt"));
+            Phone.SetOnline(false);
+            Assert.False(await (Task<bool>)azure.CreateServiceBusMSG(marker, "emergency"));
         }
 
         [Fact]
