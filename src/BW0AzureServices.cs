@@ -40,21 +40,23 @@ namespace AlvaVel
             Boolean SendSwitch = true;
 
             // Both settings come back null when they were never saved; the debug branch below then
-            // keeps SendSwitch true and posts the message unprefixed to the debug namespace.
+            // keeps SendSwitch true and posts the message unprefixed with the current field
+            // values.
             var SRNummer = await _utils.Vretrieveset("SRNummer");
             var DebSw = await _utils.Vretrieveset("DebugSwitch");
 
             // Debugmeldung zur Verfügung abschicken
             if (QueueName.Contains("debug"))
             {
-                serviceNameSpace = "debugbus";
-                connectionString = "Endpoint=sb://debugbus.servicebus.windows.net/;SharedAccessKeyName=ListinerSend;SharedAccessKey=<debug-bus-key>";
                 if (SRNummer != null && DebSw != null)
                 {
                     if (DebSw.ToString().Contains("1"))
                     {
                         SendSwitch = true;
                         IncommingMSG = SRNummer.ToString() + ": " + IncommingMSG;
+
+                        serviceNameSpace = "debugbus";
+                        connectionString = "Endpoint=sb://debugbus.servicebus.windows.net/;SharedAccessKeyName=ListinerSend;SharedAccessKey=<debug-bus-key>";
                     }
                     else
                     {

@@ -40,8 +40,6 @@ namespace AlvaVel
            
             if(QueueName.Contains("debug"))
             {
-                connectionString = _connectionString;
-                serviceNameSpace = "geobusns";
                 if(SRNummer != null && DebugSwitch != null)
                 { 
                     if (DebugSwitch.ToString().Contains("1"))

@@ -18,8 +18,10 @@ namespace AlvaVel
         public static string KEY_TEXT_REPLY = "key_text_reply";
         public static string KEY_NOTIFY_ID = "key_notify_id";
         private string remoteInputResultKey;
-        protected override async void OnHandleIntent(Android.Content.Intent intent)
+        protected override void OnHandleIntent(Android.Content.Intent intent)
         {
+            // The service stops when this returns, so each step is waited for here, on the
+            // service's worker thread.
             // A null MessageID keeps ID 2. A non-numeric value makes Convert.ToInt32 throw.
             string InotifyID = intent.GetStringExtra("MessageID");
             BW0utilitys _Utils = new BW0utilitys();
@@ -35,8 +37,8 @@ namespace AlvaVel
             string VResult = remoteInput?.GetCharSequence("extra_voice_reply") ?? string.Empty;
 
             // Missing DeviceID or ReceiverID values are sent as "NO".
-            var rDeviceID = await _Utils.Vretrieveset("DeviceID"); if (rDeviceID != null) { DeviceID = rDeviceID.ToString(); }
-            var rReceiverID = await _Utils.Vretrieveset("ReceiverID"); if (rReceiverID != null) { ReceiverID = rReceiverID.ToString(); }
+            var rDeviceID = _Utils.Vretrieveset("DeviceID").Result; if (rDeviceID != null) { DeviceID = rDeviceID.ToString(); }
+            var rReceiverID = _Utils.Vretrieveset("ReceiverID").Result; if (rReceiverID != null) { ReceiverID = rReceiverID.ToString(); }
             if (InotifyID != null) { notifyID = Convert.ToInt32(InotifyID); }
 
             string CHANNEL_ID = "Push_Channel_01";
@@ -48,7 +50,7 @@ namespace AlvaVel
             if (Result != null && Result.Length > 0)
             {
                 // Colons inside the reply text are sent unchanged as part of the last field.
-                await _Azure.SendRawNotificationAsync("DIRECTMSG:" + ReceiverID + ":" + DeviceID + ":" + Result);
+                _Azure.SendRawNotificationAsync("DIRECTMSG:" + ReceiverID + ":" + DeviceID + ":" + Result).Wait();
                 var notificationManager = NotificationManager.FromContext(this);
                 // Notification channels exist only from API 26. Creating an existing channel ID
                 // again leaves the user's settings on it in place.
@@ -91,7 +93,7 @@ namespace AlvaVel
 
             if (VResult != null && VResult.Length > 0)
             {
-                await _Azure.SendRawNotificationAsync("DIRECTMSG:" + ReceiverID + ":" + DeviceID + ":" + VResult);
+                _Azure.SendRawNotificationAsync("DIRECTMSG:" + ReceiverID + ":" + DeviceID + ":" + VResult).Wait();
                 var notificationManager = NotificationManager.FromContext(this);
                 if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
                 {
@@ -135,14 +137,15 @@ namespace AlvaVel
     [Service(Name = "com.wNachrichtenSchwerbehinderungCo_5660707.PregTrue", Exported = false)]
     public class PregTrue : Android.App.IntentService
     {
-        protected override async void OnHandleIntent(Android.Content.Intent intent)
+        protected override void OnHandleIntent(Android.Content.Intent intent)
         {
+            // Waited for as in DirectReplyIntent, so the service does not stop before the send.
             BW0utilitys _Utils = new BW0utilitys();
             string DeviceID = "NO";
             string ReceiverID = "NO";
 
-            var rDeviceID = await _Utils.Vretrieveset("DeviceID"); if (rDeviceID != null) { DeviceID = rDeviceID.ToString(); }
-            var rReceiverID = await _Utils.Vretrieveset("ReceiverID"); if (rReceiverID != null) { ReceiverID = rReceiverID.ToString(); }
+            var rDeviceID = _Utils.Vretrieveset("DeviceID").Result; if (rDeviceID != null) { DeviceID = rDeviceID.ToString(); }
+            var rReceiverID = _Utils.Vretrieveset("ReceiverID").Result; if (rReceiverID != null) { ReceiverID = rReceiverID.ToString(); }
 
 
             // Fixed ID 2 means approval and denial confirmations replace each other, and any other
@@ -155,7 +158,7 @@ namespace AlvaVel
 
             // The local notice appears only after this send completes. If the send throws, it does
             // not appear.
-            await _Azure.SendRawNotificationPremiumAsync("DIRECTMSG:" + ReceiverID + ":" + DeviceID + ":SUCCESS");
+            _Azure.SendRawNotificationPremiumAsync("DIRECTMSG:" + ReceiverID + ":" + DeviceID + ":SUCCESS").Wait();
             var notificationManager = NotificationManager.FromContext(this);
             if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
             {
@@ -194,14 +197,15 @@ namespace AlvaVel
     [Service(Name = "com.wNachrichtenSchwerbehinderungCo_5660707.PregFalse", Exported = false)]
     public class PregFalse : Android.App.IntentService
     {
-        protected override async void OnHandleIntent(Android.Content.Intent intent)
+        protected override void OnHandleIntent(Android.Content.Intent intent)
         {
+            // Waited for as in DirectReplyIntent, so the service does not stop before the send.
             BW0utilitys _Utils = new BW0utilitys();
             string DeviceID = "NO";
             string ReceiverID = "NO";
 
-            var rDeviceID = await _Utils.Vretrieveset("DeviceID"); if (rDeviceID != null) { DeviceID = rDeviceID.ToString(); }
-            var rReceiverID = await _Utils.Vretrieveset("ReceiverID"); if (rReceiverID != null) { ReceiverID = rReceiverID.ToString(); }
+            var rDeviceID = _Utils.Vretrieveset("DeviceID").Result; if (rDeviceID != null) { DeviceID = rDeviceID.ToString(); }
+            var rReceiverID = _Utils.Vretrieveset("ReceiverID").Result; if (rReceiverID != null) { ReceiverID = rReceiverID.ToString(); }
 
 
             int notifyID = 2;
@@ -210,7 +214,7 @@ namespace AlvaVel
             Java.Lang.ICharSequence channelName = new Java.Lang.String(name);
             BW0AzureServices _Azure = new BW0AzureServices();
 
-            await _Azure.SendRawNotificationPremiumAsync("DIRECTMSG:" + ReceiverID + ":" + DeviceID + ":DENY");
+            _Azure.SendRawNotificationPremiumAsync("DIRECTMSG:" + ReceiverID + ":" + DeviceID + ":DENY").Wait();
             var notificationManager = NotificationManager.FromContext(this);
             if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
             {

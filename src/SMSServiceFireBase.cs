@@ -265,35 +265,35 @@ namespace AlvaVel
             var rAlertSMS5 = await _Utils.Vretrieveset("AlertSMS5"); if (rAlertSMS5 != null) { AlertSMS5 = rAlertSMS5.ToString(); }
             if (AlertSMS1 != "" && AlertSMS1 != null)
             {
-                SMSSIM = await _Utils.Vretrieveset("SMS1SIM");
+                SMSSIM = await _Utils.Vretrieveset("SMS1SIM") ?? "";
                 if (SMSSIM.Contains("1")) { SMSCounter = 1; } else { SMSCounter = 0; }
                 await SendSMS(AlertSMS1, Message, SMSCounter);
             }
 
             if (AlertSMS2 != "" && AlertSMS1 != null)
             {
-                SMSSIM = await _Utils.Vretrieveset("SMS2SIM");
+                SMSSIM = await _Utils.Vretrieveset("SMS2SIM") ?? "";
                 if (SMSSIM.Contains("1")) { SMSCounter = 1; } else { SMSCounter = 0; }
                 await SendSMS(AlertSMS2, Message, SMSCounter);
             }
 
             if (AlertSMS3 != "" && AlertSMS1 != null)
             {
-                SMSSIM = await _Utils.Vretrieveset("SMS3SIM");
+                SMSSIM = await _Utils.Vretrieveset("SMS3SIM") ?? "";
                 if (SMSSIM.Contains("1")) { SMSCounter = 1; } else { SMSCounter = 0; }
                 await SendSMS(AlertSMS3, Message, SMSCounter);
             }
 
             if (AlertSMS4 != "" && AlertSMS1 != null)
             {
-                SMSSIM = await _Utils.Vretrieveset("SMS4SIM");
+                SMSSIM = await _Utils.Vretrieveset("SMS4SIM") ?? "";
                 if (SMSSIM.Contains("1")) { SMSCounter = 1; } else { SMSCounter = 0; }
                 await SendSMS(AlertSMS4, Message, SMSCounter);
             }
 
             if (AlertSMS5 != "" && AlertSMS1 != null)
             {
-                SMSSIM = await _Utils.Vretrieveset("SMS5SIM");
+                SMSSIM = await _Utils.Vretrieveset("SMS5SIM") ?? "";
                 if (SMSSIM.Contains("1")) { SMSCounter = 1; } else { SMSCounter = 0; }
                 await SendSMS(AlertSMS5, Message, SMSCounter);
             }

@@ -521,14 +521,9 @@ namespace AlvaVel
 						_TTS.Speak(Application.Context, "Es liegt eine Eilmeldung vor. Diese lautet wie folgt: " + tResult5);
 					}
 
-					// A new click handler is added on every call, so repeated checks stack
-					// handlers on the ticker.
-					mywidget.Click += delegate
-					{
-						Intent intent = new Intent(Application.Context, typeof(WebPageToastExpress));
-						intent.AddFlags(ActivityFlags.ClearTop | ActivityFlags.NewTask);
-						Application.Context.StartActivity(intent);
-					};
+					// The handler is taken off first, so repeated checks keep one on the ticker.
+					mywidget.Click -= Mywidget_Click;
+					mywidget.Click += Mywidget_Click;
 				}
 				else
 				{
@@ -538,6 +533,13 @@ namespace AlvaVel
 			}    
         }
 
+
+		private void Mywidget_Click(object sender, EventArgs e)
+		{
+			Intent intent = new Intent(Application.Context, typeof(WebPageToastExpress));
+			intent.AddFlags(ActivityFlags.ClearTop | ActivityFlags.NewTask);
+			Application.Context.StartActivity(intent);
+		}
 
         public async void ReaderStatus(Object state)
         {
@@ -652,8 +654,10 @@ namespace AlvaVel
 							});
 						}
                         // Detaching and reattaching the fragment redraws it with the new
-                        // traffic-light image. _Status is updated afterwards, so a failed commit
-                        // lets the next tick try again.
+                        // traffic-light image; UserCall lets a recreated view set itself up again.
+                        // _Status is updated afterwards, so a failed commit lets the next tick try
+                        // again.
+                        UserCall = true;
                         this.FragmentManager.BeginTransaction().Detach(this).Attach(this).Commit();
                         _Status = Status;
                     }
@@ -710,6 +714,7 @@ namespace AlvaVel
                                 imageButton.SetImageResource(Resource.Drawable.traffic_light_green200px);
                             });
                         }
+                        UserCall = true;
                         this.FragmentManager.BeginTransaction().Detach(this).Attach(this).Commit();
                         _Status = Status;
                     }
@@ -750,9 +755,8 @@ namespace AlvaVel
 				msgSender = true;                
             }
 
-			// The blocking dialog needs both permissions missing. When only SendSms is missing,
-			// neither dialog appears and sending goes ahead.
-			if((msgReceiver == true) && (msgSender == true))
+			// The blocking dialog comes whenever SendSms is missing, since no alarm SMS can go out.
+			if(msgSender == true)
 			{
 				b = true;
 			}
@@ -810,9 +814,8 @@ namespace AlvaVel
                 {
                     _TTS2.Speak(Activity, TTS);
                 }
-                // Only the case where both permissions are missing stops here. With only the
-                // receive permission missing, the dialog is shown and the alarm is still sent
-                // below.
+                // A missing send permission stops here. With only the receive permission missing,
+                // the dialog below is shown and the alarm is still sent.
                 return;
             }
             // msgReceiver can only be true when HardwareSMSR is set, so this partial dialog
@@ -1138,12 +1141,12 @@ namespace AlvaVel
             catch (Exception)
             {
                 Toast.MakeText(Context, "Status fehlerhaft - SMS Versand nicht sichergestellt", ToastLength.Long).Show();
+                return false;
             }
 
             await Task.Delay(10);
 
-            // This returns true even after the catch shows a failure toast, so callers cannot
-            // detect a failed send.
+            // False only when the send threw, after the failure toast above.
             return true;
         }
 

@@ -38,10 +38,9 @@ namespace AlvaVel.Common
         private HttpClient httpClient;
 
         /// <summary>
-        /// QueueName picks both the path and the credentials. Names containing "debug" use the
-        /// namespace of _connectionString, names containing "emergency" use the emergency entity,
-        /// and all others use the topic namespace. Returns false when the send fails or the
-        /// service refuses it.
+        /// QueueName picks both the path and the credentials. Names containing "debug" use the geo
+        /// namespace, names containing "emergency" use the emergency entity, and all others use the
+        /// topic namespace. Returns false when the send fails or the service refuses it.
         /// </summary>
         public async Task<bool> CreateServiceBusMSG(string IncommingMSG, string QueueName)
         {
@@ -55,8 +54,6 @@ namespace AlvaVel.Common
 
             if (QueueName.Contains("debug"))
             {
-                connectionString = _connectionString;
-                serviceNameSpace = "euschwerservicebus";
                 // If either setting is missing, SendSwitch stays true and the debug message is
                 // sent without the number prefix.
                 if (SRTemp != null && DebSwitchTemp != null)
@@ -76,8 +73,8 @@ namespace AlvaVel.Common
             else
             {
                
-                // This overwrites the instance fields and does not restore them; the debug branch
-                // sets its own namespace again.
+                // This overwrites the instance fields and does not restore them. Every later token
+                // from this object uses this namespace until another branch sets it again.
                 connectionString = "Endpoint=sb://euschwertopic.servicebus.windows.net/;SharedAccessKeyName=SenderListner;SharedAccessKey=<shared-access-key>;EntityPath=geo1";
                 serviceNameSpace = "euschwertopic";
 

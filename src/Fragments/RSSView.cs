@@ -107,6 +107,7 @@ namespace AlvaVel.Fragments
         public override void OnDestroy()
         {
             base.OnDestroy();
+            Connectivity.ConnectivityChanged -= Connectivity_ConnectivityChanged;
             try
             {
                 gridview.Visibility = ViewStates.Invisible;
@@ -348,11 +349,11 @@ namespace AlvaVel.Fragments
             }
 
             // This is a probe read. If the file cannot be opened or read as this table, it is
-            // deleted and recreated empty. The cached articles for this feed are lost in that
-            // case.
+            // released, deleted and recreated empty. The cached articles for this feed are lost
+            // in that case.
             try
             {
-                SQLiteConnection chkdb = new SQLiteConnection(System.IO.Path.Combine(path, Filename), true);
+                using SQLiteConnection chkdb = new SQLiteConnection(System.IO.Path.Combine(path, Filename), true);
                 int recs = chkdb.Table<RSSOfflineDB>().Count();
                 chkdb.Close();
             }
@@ -443,11 +444,11 @@ namespace AlvaVel.Fragments
                             gridview.Adapter = new GridAdapterOff(Context, RSSOutputDB);
                         }
                     }
-                    RSSdb.Close();
                     progressbar.Visibility = ViewStates.Invisible;
                     dialog.Dismiss();
                 }
             }
+            RSSdb.Close();
 
             // The network feed is shown only as a fallback, when the offline list exists but is
             // empty and the device is online.
@@ -592,8 +593,8 @@ namespace AlvaVel.Fragments
         {
             await Task.Delay(500);
             imageStatus.SetImageResource(Resource.Drawable.Update);
-            // The lock check happens inside the worker, so a refresh that is already running is
-            // not started twice.
+            // The lock is checked here and taken at once inside UpdateViewSwipe, so a refresh
+            // that is already running is not started twice.
             await Task.Run(async () => { if (!UpdateLock) {  await UpdateViewSwipe(); } });
             if (RSSOutputDB != null)
             {
@@ -615,10 +616,9 @@ namespace AlvaVel.Fragments
         {
             Context context;
             /// <summary>
-            /// The inflater is static, so it is shared by all instances and created once, from the
-            /// first context that binds a view.
+            /// The inflater is created once per adapter, from the context that binds its views.
             /// </summary>
-            static LayoutInflater inflater = null;
+            LayoutInflater inflater = null;
             static readonly object _syncLock = new object();
             List<FeedItem> rSSOutput;
             List<GridAdapter> rsscontent = new List<GridAdapter>();
@@ -698,7 +698,7 @@ namespace AlvaVel.Fragments
         public class GridAdapterOff : BaseAdapter
         {
             Context context;
-            static LayoutInflater inflater = null;
+            LayoutInflater inflater = null;
             static readonly object _syncLock = new object();
             List<RSSOfflineDB> rSSOutput;
             List<GridAdapterOff> rsscontent = new List<GridAdapterOff>();
@@ -861,10 +861,14 @@ namespace AlvaVel.Fragments
             {
                 return false;
             }
-            // UpdateLock is raised before any work, so the swipe, scroll and startup paths skip a
-            // second refresh while this one runs. It is lowered only at the end of the method, so
-            // an exception before that leaves it raised.
-            UpdateLock = true;
+            // UpdateLock is checked and raised in one step before any work, so the swipe, scroll
+            // and startup paths skip a second refresh while this one runs. It is lowered only at
+            // the end of the method, so an exception before that leaves it raised.
+            lock (this)
+            {
+                if (UpdateLock) { return false; }
+                UpdateLock = true;
+            }
             await Task.Delay(1);
             // Feeds that match none of the patterns below are written to a temporary file, so they
             // never replace a topic cache. The last matching test wins, so the order of these
@@ -1443,7 +1447,8 @@ namespace AlvaVel.Fragments
             {
                 await Task.Run(async () =>
                 {
-                    myBitmap = BitmapFactory.DecodeStream(new Java.Net.URL(ToastPictureURL).OpenConnection().InputStream);
+                    using (var stream = new Java.Net.URL(ToastPictureURL).OpenConnection().InputStream)
+                        myBitmap = BitmapFactory.DecodeStream(stream);
                 });
                 await Task.Delay(100);
             }

@@ -30,7 +30,7 @@ namespace AlvaVel.Helpers
                 try
                 {
                     string databasePath = System.IO.Path.Combine(documentsPath, Filename);
-                    var db = new SQLiteConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
+                    using var db = new SQLiteConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
                     db.CreateTable<OfflineDB>();
                     db.Close();
                 }
@@ -53,7 +53,7 @@ namespace AlvaVel.Helpers
             var ifExist = System.IO.File.Exists(documentsPath + "/" + Filename);
 
             string databasePath = System.IO.Path.Combine(documentsPath, Filename);
-            var db = new SQLiteConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
+            using var db = new SQLiteConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
 
             // Opening with Create has just made an empty file, so the table is added before
             // querying.
@@ -98,7 +98,7 @@ namespace AlvaVel.Helpers
             string databasePath = System.IO.Path.Combine(documentsPath, Filename);
 
             // Insert into the SQLLite
-            var db = new SQLiteConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
+            using var db = new SQLiteConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
 
             OfflineDB OfflineDB = new OfflineDB();
             OfflineDB.Label = Artikel;
@@ -132,7 +132,7 @@ namespace AlvaVel.Helpers
 
 
 
-            var db = new SQLiteConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
+            using var db = new SQLiteConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
         
             var ReturnDB = db.Query<OfflineDB>
                         ("select * from OfflineDB where Label = ?", Artikel)

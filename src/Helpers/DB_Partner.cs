@@ -35,7 +35,7 @@ namespace AlvaVel.Helpers
                 try
                 {
                     string databasePath = System.IO.Path.Combine(documentsPath, Filename);
-                    var db = new SQLiteConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
+                    using var db = new SQLiteConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
                     db.CreateTable<LocationDB>();
                     db.Close();
                     return true;
@@ -60,7 +60,7 @@ namespace AlvaVel.Helpers
             // that first call the result is still "NF".
             var ifExist = System.IO.File.Exists(documentsPath + "/" + Filename);
             string databasePath = System.IO.Path.Combine(documentsPath, Filename);
-            var db = new SQLiteConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
+            using var db = new SQLiteConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
             if (ifExist == false)
             {
                 return "NF";
@@ -88,7 +88,7 @@ namespace AlvaVel.Helpers
                 {
                     return "NF";
                 }
-                var SMSdb = new SQLiteConnection(SMSdatabasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
+                using var SMSdb = new SQLiteConnection(SMSdatabasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
                 // Query
 
                 var SMSReturnDB = SMSdb.Query<SMSDB>
@@ -128,7 +128,7 @@ namespace AlvaVel.Helpers
             var ifExist = System.IO.File.Exists(documentsPath + "/" + Filename);
 
             string databasePath = System.IO.Path.Combine(documentsPath, Filename);
-            var db = new SQLiteConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
+            using var db = new SQLiteConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
 
             // The connection has just created an empty file, so the table is added before
             // querying. A failure here is ignored.
@@ -174,7 +174,7 @@ namespace AlvaVel.Helpers
             string databasePath = System.IO.Path.Combine(documentsPath, Filename);
 
             // Insert into the SQLLite
-            var db = new SQLiteConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
+            using var db = new SQLiteConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
 
             LocationDB ReturnDB = new LocationDB();
             ReturnDB.Name = Name;
@@ -203,7 +203,7 @@ namespace AlvaVel.Helpers
             var ifExist = System.IO.File.Exists(documentsPath + "/" + Filename);
 
             string databasePath = System.IO.Path.Combine(documentsPath, Filename);
-            var db = new SQLiteConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
+            using var db = new SQLiteConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
             if (ifExist == true)
             { 
                 
@@ -246,7 +246,7 @@ namespace AlvaVel.Helpers
             var ifExist = System.IO.File.Exists(documentsPath + "/" + Filename);
             
             string databasePath = System.IO.Path.Combine(documentsPath, Filename);
-            var db = new SQLiteConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
+            using var db = new SQLiteConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
             if (ifExist == true)
             {
 
@@ -290,7 +290,7 @@ namespace AlvaVel.Helpers
             var ifExist = System.IO.File.Exists(documentsPath + "/" + Filename);
 
             string databasePath = System.IO.Path.Combine(documentsPath, Filename);
-            var db = new SQLiteConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
+            using var db = new SQLiteConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
 
             // Query
             List<LocationDB> ReturnDB = db.Query<LocationDB>("select * from LocationDB where Name Like ?", "%" + Name + "%");
@@ -329,7 +329,7 @@ namespace AlvaVel.Helpers
 
 
 
-            var db = new SQLiteConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
+            using var db = new SQLiteConnection(databasePath, SQLiteOpenFlags.ReadWrite | SQLiteOpenFlags.Create);
 
            
             var ReturnDB = db.Query<LocationDB>

@@ -74,7 +74,7 @@ namespace AlvaVel.Helpers
                 // Values go into the query string without URL encoding, so the stored coordinates
                 // and DeviceID must not contain &, = or spaces.
                 GeoURL = GeoURL + "?DeviceID=" + DeviceID + "&Lalitude="+Lalitude+"&Longitude="+Longitude+"&Allow="+GeoSearchMe;
-                HttpClient httpClient = new HttpClient();
+                using HttpClient httpClient = new HttpClient();
                 httpClient.Timeout = TimeSpan.FromMinutes(5);
 
                 httpClient.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
@@ -85,7 +85,7 @@ namespace AlvaVel.Helpers
                 StringContent _tcon = new StringContent("WebPush", System.Text.Encoding.UTF8);
 
 
-                HttpResponseMessage _response = await httpClient.PostAsync(GeoURL, _tcon);
+                using HttpResponseMessage _response = await httpClient.PostAsync(GeoURL, _tcon);
                 // EnsureSuccessStatusCode throws on a non-success status, and that is caught
                 // below, so this debug message is only sent after a success.
                 _Azure.CreateServiceBusMSG("PushGeo: Response Geodaten screiben" + _response.EnsureSuccessStatusCode(), "debug");
@@ -117,7 +117,7 @@ namespace AlvaVel.Helpers
         public async Task<Boolean> SearchingGeoClient (string ClientID)
         {
             string PaHash = "0";
-            var httpClient = new HttpClient();
+            using var httpClient = new HttpClient();
             //Hash je nach dem ob Premium (aktuell 2) oder nicht (aktuell 1)
             if (VariablenPublic.ADMLicense != "1")
             {
@@ -139,7 +139,7 @@ namespace AlvaVel.Helpers
 
             try
             {
-                HttpResponseMessage UrlResult = await httpClient.GetAsync(URL);
+                using HttpResponseMessage UrlResult = await httpClient.GetAsync(URL);
                 UrlResult.EnsureSuccessStatusCode();
                 response = await UrlResult.Content.ReadAsStringAsync();
             }

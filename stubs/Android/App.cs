@@ -106,12 +106,12 @@ namespace Android.App
         public virtual void OnDestroy() { }
     }
 
-    /// <summary>Handles each intent on the worker thread, as Android's IntentService does.</summary>
+    /// <summary>Handles each intent on the worker thread and then stops, as Android's IntentService does.</summary>
     public abstract class IntentService : Service
     {
         public override StartCommandResult OnStartCommand(Intent intent, StartCommandFlags flags, int startId)
         {
-            Phone.Worker.Post(() => OnHandleIntent(intent));
+            Phone.Worker.Post(() => { OnHandleIntent(intent); Phone.Record("SERVICE", "stop " + GetType().Name); OnDestroy(); });
             return StartCommandResult.NotSticky;
         }
 

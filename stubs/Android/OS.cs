@@ -25,7 +25,9 @@ namespace Android.OS
 
         void Loop()
         {
-            SynchronizationContext.SetSynchronizationContext(new LooperContext(this));
+            // As in Xamarin.Android, only the main thread has a SynchronizationContext; an await on
+            // another looper (an IntentService's worker) goes on on the thread pool.
+            if (thread.Name == "main") SynchronizationContext.SetSynchronizationContext(new LooperContext(this));
             foreach (var action in queue.GetConsumingEnumerable())
             {
                 try { action(); }

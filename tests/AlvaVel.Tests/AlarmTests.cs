@@ -50,12 +50,13 @@ namespace AlvaVel.Tests
         }
 
         [Theory]
-        [InlineData("revoke SEND_SMS", "DIALOG FEHLER FUNKTION NICHT VERFÜGBAR", false)]
-        [InlineData("grant SEND_SMS", "DIALOG Impairment", true)]
-        public void MissingPermissionsBringTheirDialog(string sendPermission, string dialog, bool sent)
+        [InlineData("revoke SEND_SMS", "revoke RECEIVE_SMS", "DIALOG FEHLER FUNKTION NICHT VERFÜGBAR", false)]
+        [InlineData("revoke SEND_SMS", "grant RECEIVE_SMS", "DIALOG FEHLER FUNKTION NICHT VERFÜGBAR", false)]
+        [InlineData("grant SEND_SMS", "revoke RECEIVE_SMS", "DIALOG Impairment", true)]
+        public void MissingPermissionsBringTheirDialog(string sendPermission, string receivePermission, string dialog, bool sent)
         {
             StartHome("AlertSMS1=+4917033333", "AlertSMSText=Notruf", "AlertActive=1", "AllowFineLocation=1");
-            Do(sendPermission, "tap imageButton");
+            Do(sendPermission, receivePermission, "tap imageButton");
             WaitFor(dialog);
             Do("dialog positive");
             Assert.True(Until(() => Setting("AssistRun") == "0"));
@@ -74,7 +75,7 @@ namespace AlvaVel.Tests
         [Fact]
         public async Task BackgroundAlertTextsOnlyUnderTheSmsLicence()
         {
-            Fresh("AlertSMS1=+4915155555", "SMS1SIM=0", "AlertSMSText=Hilfe Job14", "AlertActive=1", "DeviceID=dev14");
+            Fresh("AlertSMS1=+4915155555", "SMS1SIM=0", "AlertSMS2=+4915166666", "AlertSMSText=Hilfe Job14", "AlertActive=1", "DeviceID=dev14");
             await new SMSServiceFireBase().SendAlert();
             Assert.False(Saw("SMS to +4915155555"));
             Assert.Contains(Servers.Messages("topicbus", "emergency"), m => m.EndsWith("APOSITION:dev14:0:0:0"));
@@ -83,6 +84,8 @@ namespace AlvaVel.Tests
             Save("SMSAllertLicAktive", "1");
             await new SMSServiceFireBase().SendAlert();
             Assert.StartsWith("SMS to +4915155555 (SIM 0, 1 parts): Hilfe Job14", Sms("+4915155555"));
+            // No SIM was saved for the second number: it goes out on SIM 0.
+            Assert.StartsWith("SMS to +4915166666 (SIM 0, 1 parts): Hilfe Job14", Sms("+4915166666"));
         }
 
         [Fact]

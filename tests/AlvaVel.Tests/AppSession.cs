@@ -83,6 +83,10 @@ namespace AlvaVel.Tests
 
         public static bool Saw(string text) => Records().Any(r => r.Contains(text));
 
+        /// <summary>How many handles this process holds open on the file (or on its deleted copy).</summary>
+        public static int OpenHandles(string file) => new DirectoryInfo("/proc/self/fd").GetFiles()
+            .Count(fd => { try { return fd.LinkTarget?.StartsWith(file) == true; } catch (IOException) { return false; } });
+
         /// <summary>Waits until the condition holds, at most the given seconds.</summary>
         public static bool Until(Func<bool> condition, int seconds = 30)
         {

@@ -25,6 +25,12 @@ namespace AlvaVel.Tests
             Assert.True(await offline.ArtikelExist("Rentenerhöhung"));
             await offline.DeleteFromDB("Rentenerhöhung im Juli");
             Assert.False(await offline.ArtikelExist("Rentenerhöhung"));
+            // A file without the table (a failed create): the calls fail and leave no handle open.
+            var file = System.IO.Path.Combine(Phone.DataDir, "files", "OfflineDB.db");
+            System.IO.File.WriteAllBytes(file, new byte[0]);
+            await Assert.ThrowsAsync<SQLite.SQLiteException>(() => offline.ArtikelExist("Rente"));
+            await Assert.ThrowsAsync<SQLite.SQLiteException>(() => offline.SaveToDB("Rente", "", ""));
+            Assert.Equal(0, OpenHandles(file));
         }
 
         public static TheoryData<string> CharConverters => new TheoryData<string>

@@ -1,3 +1,4 @@
+using System.Reflection;
 using Android.Graphics;
 using Android.Views;
 using Android.Webkit;
@@ -47,6 +48,11 @@ namespace AlvaVel.Tests
             Assert.True(ticker.Length >= 100, ticker);
             Assert.Contains("Sturmwarnung im Norden", ticker);
             WaitFor("SPEAK Es liegt eine Eilmeldung vor. Diese lautet wie folgt: Sturmwarnung im Norden");
+            // Both ticker checks (setup and resume) are done; the ticker holds one click handler.
+            Assert.True(Until(() => Requests("GET www.emergency-app.example/index.php/allgemeines/29-eilnachricht") >= 2));
+            AndroidStandIn.Phone.Run(() => { });
+            var clicks = (System.Delegate)typeof(View).GetField("Click", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(View<TextView>(Resource.Id.textmarquee));
+            Assert.Single(clicks.GetInvocationList());
 
             Do("tap textmarquee");
             WaitFor("WEB https://www.news-portal.example/index.php/allgemeines/29-eilnachricht");

@@ -1,5 +1,7 @@
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading.Tasks;
 using Android.Views;
 using Android.Webkit;
@@ -45,6 +47,37 @@ namespace AlvaVel.Tests
             Assert.Equal(12, View<Spinner>(Resource.Id.RSSWTitle3).Adapter.Count);
             Assert.Equal(3, CachedRows("RSSOfflineDB.db"));
             WaitFor("SPEAK Artikel 2 : Mehr Geld für Pflegekräfte", 20);
+        }
+
+        [Fact]
+        public void NewsReaderReleasesItsCacheFileAndConnectivityHandler()
+        {
+            StartHome();
+            var handlers = ConnectivityHandlers();
+            File.WriteAllText(Personal("RSSOfflineDB.db"), "kein SQLite"); // a damaged cache file
+            Do("tap navRSSView");
+            WaitFor("SPEAK Unsere neusten Artikel");
+            Do("tap navStartPage");
+            WaitFor("SPEAK Artikel 2 : Mehr Geld für Pflegekräfte", 20);
+            Do("tap navRSSView"); // now from the cache
+            Assert.True(Until(() => Records().Count(r => r == "SPEAK Themenauswahl: Aktuelles") == 2));
+            Assert.True(Until(() => OpenHandles(Personal("RSSOfflineDB.db")) == 0));
+            Do("tap navStartPage");
+            Assert.True(Until(() => ConnectivityHandlers() == handlers));
+        }
+
+        static int ConnectivityHandlers() => ((System.Delegate)typeof(Xamarin.Essentials.Connectivity)
+            .GetField("ConnectivityChanged", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))?.GetInvocationList().Count(d => d.Target is RSSView) ?? 0;
+
+        [Fact]
+        public void GridItemsAreInflatedForTheScreenThatShowsThem()
+        {
+            Fresh();
+            foreach (var screen in new Android.Content.Context[] { new MainActivity(), new HTMLContentViewActivity() })
+            {
+                Assert.Same(screen, new RSSView.GridAdapter(screen, new List<FeedItem> { new FeedItem { Title = "A" } }).GetView(0, null, null).Context);
+                Assert.Same(screen, new RSSView.GridAdapterOff(screen, new List<RSSView.RSSOfflineDB> { new RSSView.RSSOfflineDB { Title = "A" } }).GetView(0, null, null).Context);
+            }
         }
 
         [Fact]
@@ -131,7 +164,10 @@ namespace AlvaVel.Tests
         public async Task RefreshKeepsTheCacheWhenTheFetchComesBackEmpty()
         {
             Fresh();
-            await new RSSView().UpdateViewSwipe();
+            // A pull and a scroll refresh at the same time: only one of them fetches and writes.
+            var reader = new RSSView();
+            await Task.WhenAll(Task.Run(reader.UpdateViewSwipe), Task.Run(reader.UpdateViewSwipe));
+            Assert.Equal(1, Requests("GET feeds.feedburner.com/TelriVio/tpxS"));
             Assert.Equal(3, CachedRows("RSSOfflineDB.db"));
             Phone.SetOnline(false);
             await new RSSView().UpdateViewSwipe();

@@ -49,6 +49,7 @@ namespace AlvaVel.Tests
             Do("type SMSPartner Bernd", "tap SMSSend");
             WaitFor(told);
             Assert.False(Saw("SMS to"));
+            Assert.Equal(0, OpenHandles(Path.Combine(Phone.DataDir, "files", "LocationDB.db")));
         }
 
         [Theory]
@@ -58,7 +59,9 @@ namespace AlvaVel.Tests
         {
             Fresh("DeviceID=dev9", "ReceiverID=rec9");
             Do("service DirectReplyIntent MessageID=7 remote:" + key + "=\"Bin unterwegs " + key + "\"");
-            WaitFor("NOTIFICATION 7 " + title + ": Ihre Nachricht an den Absender wurde gesendet.");
+            WaitFor("SERVICE stop DirectReplyIntent");
+            // The service stops only after the reply went out and was confirmed.
+            Assert.True(Saw("NOTIFICATION 7 " + title + ": Ihre Nachricht an den Absender wurde gesendet."));
             Assert.Equal(4, Servers.Notifications.Count(n => n.Body.Contains("DIRECTMSG:rec9:dev9:Bin unterwegs " + key)));
         }
 
@@ -67,9 +70,11 @@ namespace AlvaVel.Tests
         {
             Fresh("DeviceID=dev10", "ReceiverID=rec10");
             Do("service PregTrue");
-            WaitFor("NOTIFICATION 2 Gesendet!: Die Registrierungsanforderung wurde genehmigt");
+            WaitFor("SERVICE stop PregTrue");
+            Assert.True(Saw("NOTIFICATION 2 Gesendet!: Die Registrierungsanforderung wurde genehmigt"));
             Do("service PregFalse");
-            WaitFor("NOTIFICATION 2 Gesendet!: Die Registrierungsanforderung wurde abgelehnt!");
+            WaitFor("SERVICE stop PregFalse");
+            Assert.True(Saw("NOTIFICATION 2 Gesendet!: Die Registrierungsanforderung wurde abgelehnt!"));
             var success = Servers.Notifications.Where(n => n.Body.Contains("DIRECTMSG:rec10:dev10:SUCCESS")).Select(n => n.Hub + "/" + n.Format);
             Assert.Equal(new[] { "androidhub/gcm", "newshub/windows" }, success.OrderBy(h => h));
             Assert.Equal(2, Servers.Notifications.Count(n => n.Body.Contains("DIRECTMSG:rec10:dev10:DENY")));
