@@ -47,9 +47,10 @@ namespace AlvaVel
         }
 
         /// <summary>
-        /// Empty input returns 0, and non-numeric input throws FormatException. Parsing uses the
-        /// device culture, so on de-DE "1.5" first parses as 15. The comma variant gives 1.5, and
-        /// because "1,5" keeps a separator, 1.5 is returned.
+        /// Empty or non-numeric input returns 0. Parsing uses the device culture, so on de-DE
+        /// "1.5" first parses as 15. The comma variant gives 1.5, and because "1,5" keeps a
+        /// separator, 1.5 is returned. "2.0" or "007" print without a separator, so the variant
+        /// read with the culture's decimal separator is returned.
         /// </summary>
         public double ConvertToDouble(string InputString)
         {
@@ -60,9 +61,9 @@ namespace AlvaVel
             Boolean FlagKommaForce = false;
             if (InputString.Contains(".") || InputString.Contains(",")) { FlagKommaForce = true; }
 
-            double doubCon = Convert.ToDouble(InputString);
-            double doubConK = Convert.ToDouble(InputString.Replace(".", ","));
-            double doubConP = Convert.ToDouble(InputString.Replace(",", "."));
+            double.TryParse(InputString, out double doubCon);
+            double.TryParse(InputString.Replace(".", ","), out double doubConK);
+            double.TryParse(InputString.Replace(",", "."), out double doubConP);
             // Takes the first variant whose culture formatting reproduces the input exactly.
             if (doubCon.ToString() == InputString) { return Convert.ToDouble(InputString); }
             if (doubConK.ToString() == InputString) { return Convert.ToDouble(InputString);}
@@ -70,7 +71,7 @@ namespace AlvaVel
             if (FlagKommaForce) { if (doubCon.ToString().Contains(".") || doubCon.ToString().Contains(",")) { return doubCon; } }
             if (FlagKommaForce) { if (doubConK.ToString().Contains(".") || doubConK.ToString().Contains(",")) { return doubConK; } }
             if (FlagKommaForce) { if (doubConP.ToString().Contains(".") || doubConP.ToString().Contains(",")) { return doubConP; } }
-            return 0;
+            return System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator == "," ? doubConK : doubConP;
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ namespace AlvaVel
         /// <summary>
         /// Returns the trimmed text between &lt;SearchText&gt; and &lt;/SearchText&gt;.
         /// Parsing("x&lt;id&gt; 7 &lt;/id&gt;", "id") gives PosFrom 5 and PosTo 8, so the result is
-        /// "7". Out-of-range positions return "".
+        /// "7". Out-of-range positions, such as a missing tag (PosFrom -1), return "".
         /// </summary>
         public string Parsing(String ParsingText, String SearchText)
         {
@@ -17,8 +17,9 @@ namespace AlvaVel
             string SearchTo = "</" + SearchText + ">";
             string RueckString = "";
 
-            PosFrom = ParsingText.IndexOf(SearchFrom, 1) + SearchFrom.Length;
-            PosTo = ParsingText.IndexOf(SearchTo, 1);
+            PosFrom = ParsingText.IndexOf(SearchFrom);
+            PosTo = ParsingText.IndexOf(SearchTo);
+            if (PosFrom >= 0) { PosFrom += SearchFrom.Length; }
             try
             {
                 RueckString = ParsingText.Substring(PosFrom, PosTo - PosFrom).Trim();

@@ -49,8 +49,8 @@ namespace AlvaVel
         }
         /// <summary>
         /// Empty input returns 0, and null throws. Parsing uses the current culture, so it tries
-        /// the string as given, then with dots as commas, then with commas as dots. Unparsable text
-        /// throws a FormatException.
+        /// the string as given, then with dots as commas, then with commas as dots. A candidate
+        /// that cannot be parsed counts as 0, so unparsable text returns 0.
         /// </summary>
         public double ConvertToDouble(string InputString)
         {
@@ -59,9 +59,9 @@ namespace AlvaVel
             bool HasComma = false;
             if (InputString.Contains(".")||InputString.Contains(","))
             { HasComma = true; }
-            Output =Convert.ToDouble(InputString);
-            double Output2 = Convert.ToDouble(InputString.Replace(".",","));
-            double Output1 = Convert.ToDouble(InputString.Replace(",", "."));
+            double.TryParse(InputString, out Output);
+            double.TryParse(InputString.Replace(".",","), out double Output2);
+            double.TryParse(InputString.Replace(",", "."), out double Output1);
             // The first candidate whose printed form equals the input wins. For example, "1,5"
             // under a comma culture returns 1.5.
             if (Output.ToString() == InputString) { return Convert.ToDouble(InputString); }
@@ -79,9 +79,9 @@ namespace AlvaVel
             {
                 if (Output1.ToString().Contains(".") || Output1.ToString().Contains(",")) { return Output1; }
             }
-            // Reached when no candidate round-trips and none prints with a separator, such as when
-            // the separator was read as a grouping mark.
-            return 0;
+            // Reached when no candidate round-trips and none prints with a separator, such as "2,0"
+            // or "007": the candidate read with the culture's decimal separator is returned.
+            return System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator == "," ? Output2 : Output1;
 
         }
     }

@@ -54,7 +54,8 @@ namespace AlvaVel.Helpers
         /// <summary>
         /// Tries the text as is, with dots turned to commas, and with commas turned to dots. It
         /// first prefers a parse whose ToString gives back the input unchanged. Empty input, or
-        /// text that none of the tries can read, gives 0.
+        /// text that none of the tries can read, gives 0. A number that prints without its
+        /// separator or zeros ("2,0", "007") gives the try read with the culture's decimal separator.
         /// </summary>
         public double ConvertToDouble (string InputString)
         {
@@ -107,7 +108,7 @@ namespace AlvaVel.Helpers
                     return test3;
                 }
             }
-            return 0;
+            return System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator == "," ? test2 : test3;
         }
     }
 }

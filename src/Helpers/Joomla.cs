@@ -49,16 +49,16 @@ namespace AlvaVel.Helpers
             JoomlaRemDef = Regex.Replace(JoomlaRemDef, "{KomentoDisable}", String.Empty);
 
             //Remove Slider
-            JoomlaRemDef = Regex.Replace(JoomlaRemDef, "smartslider3.*]", String.Empty);
+            JoomlaRemDef = Regex.Replace(JoomlaRemDef, "smartslider3[^\\]]*]", String.Empty);
 
             //Remove loadformmaker
-            JoomlaRemDef = Regex.Replace(JoomlaRemDef, "{loadformmaker .*}", String.Empty);
+            JoomlaRemDef = Regex.Replace(JoomlaRemDef, "{loadformmaker [^}]*}", String.Empty);
 
             //Remove loadmoduleid
-            JoomlaRemDef = Regex.Replace(JoomlaRemDef, "{loadmoduleid .*}", String.Empty);
+            JoomlaRemDef = Regex.Replace(JoomlaRemDef, "{loadmoduleid [^}]*}", String.Empty);
 
             //Remove Polls
-            JoomlaRemDef = Regex.Replace(JoomlaRemDef, "{advpoll id=.*}", "<b><a href='" + VariablenPublic.ArtLink + "' rel='nofollow'><span style='font - size: x - small; '>Dieser Artikel beinhaltet eine Abstimmung. Um diese durchführen zu können oder deren Ergebnisse zu sehen, bitte hier klicken.</span></a></b>");
+            JoomlaRemDef = Regex.Replace(JoomlaRemDef, "{advpoll id=[^}]*}", "<b><a href='" + VariablenPublic.ArtLink + "' rel='nofollow'><span style='font - size: x - small; '>Dieser Artikel beinhaltet eine Abstimmung. Um diese durchführen zu können oder deren Ergebnisse zu sehen, bitte hier klicken.</span></a></b>");
 
             return JoomlaRemDef;
         }

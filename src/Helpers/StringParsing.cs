@@ -6,9 +6,8 @@ namespace AlvaVel.Helpers
     public class StringParsing
     {
         /// <summary>
-        /// Returns the trimmed text between &lt;SearchText&gt; and &lt;/SearchText&gt;, searching
-        /// from index 1, so a tag at position 0 is not found. A missing or misordered tag gives an
-        /// out-of-range Substring, caught below, so the result is "".
+        /// Returns the trimmed text between &lt;SearchText&gt; and &lt;/SearchText&gt;. A missing
+        /// or misordered tag gives an out-of-range Substring, caught below, so the result is "".
         /// </summary>
         public string Parsing(string ParsingText, string SearchText)
         {
@@ -18,8 +17,9 @@ namespace AlvaVel.Helpers
             string SearchForEnd = "</" + SearchText + ">";
             string ResultString = "";
             //Wir wollen was im <suche> Bereich haben
-            TakeStart = (ParsingText.IndexOf(SearchForStart , 1 ) + SearchForStart.Length) ;
-            TakeEnd = ParsingText.IndexOf(SearchForEnd,1);
+            TakeStart = ParsingText.IndexOf(SearchForStart);
+            TakeEnd = ParsingText.IndexOf(SearchForEnd);
+            if (TakeStart >= 0) { TakeStart += SearchForStart.Length; }
             try
             {
                 ResultString = ParsingText.Substring(TakeStart, TakeEnd - TakeStart).Trim();

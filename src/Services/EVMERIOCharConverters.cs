@@ -72,13 +72,13 @@ namespace AlvaVel.Services
                     isDecimal = true;
 
                 //Try double
-                double OutDouble1 = Convert.ToDouble(InputString);
+                double.TryParse(InputString, out double OutDouble1);
 
                 //Try Komma
-                double OutDouble2 = Convert.ToDouble(InputString.Replace(".", ","));
+                double.TryParse(InputString.Replace(".", ","), out double OutDouble2);
 
                 //Try Point
-                double OutDouble3 = Convert.ToDouble(InputString.Replace(",", "."));
+                double.TryParse(InputString.Replace(",", "."), out double OutDouble3);
 
                 // An input whose current-culture round trip reproduces it unchanged is returned as
                 // parsed. The comma and point variants are tried next.
@@ -92,8 +92,8 @@ namespace AlvaVel.Services
                     return Convert.ToDouble(InputString);
 
                 // For inputs with a separator, the first variant that still shows a fractional
-                // separator after formatting is returned. Otherwise the method falls through to
-                // 0.0.
+                // separator after formatting is returned. Otherwise ("2,0", "007") the variant read
+                // with the culture's decimal separator is returned, 0.0 if it could not be read.
                 if (isDecimal == true)
                 {
                     if (OutDouble1.ToString().Contains(".") || OutDouble1.ToString().Contains(","))
@@ -111,8 +111,8 @@ namespace AlvaVel.Services
                     if (OutDouble3.ToString().Contains(".") || OutDouble3.ToString().Contains(","))
                         return (Double)OutDouble3;
                 }
+                return System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator == "," ? OutDouble2 : OutDouble3;
             }
-            return 0.0;
         }
     }
 }

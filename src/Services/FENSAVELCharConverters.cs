@@ -63,10 +63,11 @@ namespace AlvaVel.Services
             }
 
             // The input is parsed three times: as given, with '.' replaced by ',', and with ','
-            // replaced by '.'. The first parse whose ToString reproduces the input wins.
-            double x = Convert.ToDouble(InputString);
-            double x2 = Convert.ToDouble(InputString.Replace(".", ","));
-            double x3 = Convert.ToDouble(InputString.Replace(",", "."));
+            // replaced by '.', a parse that fails giving 0. The first parse whose ToString
+            // reproduces the input wins.
+            double.TryParse(InputString, out double x);
+            double.TryParse(InputString.Replace(".", ","), out double x2);
+            double.TryParse(InputString.Replace(",", "."), out double x3);
             if (x.ToString() == InputString)
             {
                 return Convert.ToDouble(InputString);
@@ -81,7 +82,8 @@ namespace AlvaVel.Services
             }
 
             // Otherwise, a parse whose result still prints a separator is accepted in the same
-            // order. If nothing matches, the method returns 0.
+            // order. If nothing matches ("2,0", "007"), the parse read with the culture's decimal
+            // separator is returned.
             if (containsSeperator)
             {
                 if (x.ToString().Contains(".") || x.ToString().Contains(","))
@@ -104,7 +106,7 @@ namespace AlvaVel.Services
                     return x3;
                 }
             }
-            return 0;
+            return System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator == "," ? x2 : x3;
 
 
         }

@@ -54,6 +54,9 @@ namespace AlvaVel.Tests
                 Assert.Equal(1.5, (double)converter.ConvertToDouble("1.5"));
                 Assert.Equal(300, (double)converter.ConvertToDouble("300"));
                 Assert.Equal(0, (double)converter.ConvertToDouble(""));
+                Assert.Equal(1234.5, (double)converter.ConvertToDouble("1,234.5"));
+                Assert.Equal(2, (double)converter.ConvertToDouble("2,0"));
+                Assert.Equal(7, (double)converter.ConvertToDouble("007"));
             }
             finally
             {
@@ -68,6 +71,9 @@ namespace AlvaVel.Tests
             {
                 Assert.Equal("52.5", parse("<Result><Lalitude> 52.5 </Lalitude></Result>", "Lalitude"));
                 Assert.Equal("", parse("<Result></Result>", "Date"));
+                Assert.Equal("52.5", parse("<Lalitude>52.5</Lalitude>", "Lalitude"));
+                Assert.Equal("", parse("Anfang 1</Date>", "Date"));
+                Assert.Equal("", parse("", "Date"));
             }
         }
 
@@ -91,6 +97,8 @@ namespace AlvaVel.Tests
             var joomla = new Joomla();
             Assert.Equal("<p>A</p><p>B</p>", joomla.RemoveJoomlaExtensions("<p>A</p>{googleads center}{KomentoLock}<p>B</p>{ampz:Artikel-Likebutton}"));
             Assert.Contains("href='https://www.telrivio.example/artikel/1'", joomla.RemoveJoomlaExtensions("{advpoll id=3}"));
+            Assert.Equal("<p>[A]</p><p>{B}</p><p>{C}</p>", joomla.RemoveJoomlaExtensions("smartslider3[1]<p>[A]</p>{loadformmaker 2}<p>{B}</p>{loadmoduleid 5}<p>{C}</p>"));
+            Assert.EndsWith("</b>{D}", joomla.RemoveJoomlaExtensions("{advpoll id=3}{D}"));
             Assert.Equal("A B", joomla.RemoveJoomlaExtensionsVoice("<p>A</p> <b>B</b>{Play}"));
         }
 
