@@ -46,11 +46,11 @@ namespace AlvaVel
             Java.Lang.ICharSequence channelName = new Java.Lang.String(name);
             BW0AzureServices _Azure = new BW0AzureServices();
 
-            // When both keys hold text, both branches run and two messages are sent.
-            if (Result != null && Result.Length > 0)
+            // When both keys hold text, both branches run and two messages are sent. Each is
+            // confirmed only when it went out.
+            // Colons inside the reply text are sent unchanged as part of the last field.
+            if (Result != null && Result.Length > 0 && _Azure.SendRawNotificationAsync("DIRECTMSG:" + ReceiverID + ":" + DeviceID + ":" + Result).Result)
             {
-                // Colons inside the reply text are sent unchanged as part of the last field.
-                _Azure.SendRawNotificationAsync("DIRECTMSG:" + ReceiverID + ":" + DeviceID + ":" + Result).Wait();
                 var notificationManager = NotificationManager.FromContext(this);
                 // Notification channels exist only from API 26. Creating an existing channel ID
                 // again leaves the user's settings on it in place.
@@ -91,9 +91,8 @@ namespace AlvaVel
 
             }
 
-            if (VResult != null && VResult.Length > 0)
+            if (VResult != null && VResult.Length > 0 && _Azure.SendRawNotificationAsync("DIRECTMSG:" + ReceiverID + ":" + DeviceID + ":" + VResult).Result)
             {
-                _Azure.SendRawNotificationAsync("DIRECTMSG:" + ReceiverID + ":" + DeviceID + ":" + VResult).Wait();
                 var notificationManager = NotificationManager.FromContext(this);
                 if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
                 {
@@ -156,9 +155,8 @@ namespace AlvaVel
             Java.Lang.ICharSequence channelName = new Java.Lang.String(name);
             BW0AzureServices _Azure = new BW0AzureServices();
 
-            // The local notice appears only after this send completes. If the send throws, it does
-            // not appear.
-            _Azure.SendRawNotificationPremiumAsync("DIRECTMSG:" + ReceiverID + ":" + DeviceID + ":SUCCESS").Wait();
+            // The local notice appears only when this send went out.
+            if (!_Azure.SendRawNotificationPremiumAsync("DIRECTMSG:" + ReceiverID + ":" + DeviceID + ":SUCCESS").Result) { return; }
             var notificationManager = NotificationManager.FromContext(this);
             if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
             {
@@ -214,7 +212,7 @@ namespace AlvaVel
             Java.Lang.ICharSequence channelName = new Java.Lang.String(name);
             BW0AzureServices _Azure = new BW0AzureServices();
 
-            _Azure.SendRawNotificationPremiumAsync("DIRECTMSG:" + ReceiverID + ":" + DeviceID + ":DENY").Wait();
+            if (!_Azure.SendRawNotificationPremiumAsync("DIRECTMSG:" + ReceiverID + ":" + DeviceID + ":DENY").Result) { return; }
             var notificationManager = NotificationManager.FromContext(this);
             if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
             {

@@ -78,6 +78,10 @@ namespace AlvaVel.Tests
             var success = Servers.Notifications.Where(n => n.Body.Contains("DIRECTMSG:rec10:dev10:SUCCESS")).Select(n => n.Hub + "/" + n.Format);
             Assert.Equal(new[] { "androidhub/gcm", "newshub/windows" }, success.OrderBy(h => h));
             Assert.Equal(2, Servers.Notifications.Count(n => n.Body.Contains("DIRECTMSG:rec10:dev10:DENY")));
+            // Offline nothing goes out, so nothing is confirmed.
+            Do("offline", "service PregTrue");
+            Assert.True(Until(() => Records().Count(r => r == "SERVICE stop PregTrue") == 2));
+            Assert.Single(Records(), r => r.Contains("genehmigt"));
         }
 
         [Fact]
