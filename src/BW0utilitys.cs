@@ -4,7 +4,6 @@ using System.Collections.Generic; // for Lists
 using Android.Content;
 using Android.OS;
 using Android.App;
-using static Android.Net.Uri;
 using Android.Content.Res;
 using Android.Telephony;
 

@@ -2,8 +2,6 @@ using System;
 using System.Text.RegularExpressions;
 
 using AlvaVel;
-using static Android.Gms.Common.Apis.Api;
-using static Java.Interop.JniEnvironment;
 namespace AlvaVel
 {
     public class BW3CharConverters

@@ -15,10 +15,8 @@ namespace AlvaVel
 	using Android.Widget;
 	using AlvaVel.Helpers;
 	using AlvaVel.Common;
-	using Android.Net.Wifi;
 	using Android.Content.Res;
 	using Android.Util;
-	using Android.Preferences;
 	using AndroidX.AppCompat.App;
 	using System.Threading.Tasks;
 	using Android.Graphics;

@@ -5,7 +5,6 @@ using Android.Content;
 using Android.Provider;
 using Android.App;
 using Android.Util;
-using Android.Net;
 
 namespace AlvaVel.Services
 {

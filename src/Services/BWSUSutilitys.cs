@@ -1,11 +1,9 @@
 using Android.Content;
-using Android.Net;
 using Android.Telephony;
 using System;
 using System.Text;
 using Android.App;
 using System.Threading.Tasks;
-using Java.Math;
 
 namespace AlvaVel.Services
 {

@@ -1,4 +1,3 @@
-using Android.Net;
 using System;
 using System.Net.Http;
 using System.Net.Http.Headers;

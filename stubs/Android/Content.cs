@@ -1,5 +1,5 @@
 // Stand-in for the Android host: Android.Content (contexts, intents, settings files, receivers, services),
-// Android.Content.PM/Res, Android.Provider, Android.Manifest, Android.Resource, Android.Net and Android.Preferences.
+// Android.Content.PM/Res, Android.Provider, Android.Manifest and Android.Resource.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -223,19 +223,4 @@ namespace Android
             public const int SimpleSpinnerItem = 17367048;
         }
     }
-}
-
-namespace Android.Net
-{
-    public abstract class Uri : Java.Lang.Object { }
-}
-
-namespace Android.Net.Wifi
-{
-    public class WifiManager : Java.Lang.Object { }
-}
-
-namespace Android.Preferences
-{
-    public static class PreferenceManager { }
 }

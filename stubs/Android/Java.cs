@@ -1,4 +1,4 @@
-// Stand-in for the Android host: the Java types the app's code names (Java.Lang, Java.Net, Java.Math, Java.Interop).
+// Stand-in for the Android host: the Java types the app's code names (Java.Lang, Java.Net).
 using System;
 using System.IO;
 using System.Net.Http;
@@ -40,12 +40,3 @@ namespace Java.Net
     }
 }
 
-namespace Java.Math
-{
-    public class BigInteger : Java.Lang.Object { }
-}
-
-namespace Java.Interop
-{
-    public static class JniEnvironment { }
-}

@@ -1,4 +1,4 @@
-// Stand-in for the Android host: Google Play Services (Location, Tasks, Ads, Gcm, Iid, Common), Android.Locations,
+// Stand-in for the Android host: Google Play Services (Location, Tasks, Ads, Gcm, Iid), Android.Locations,
 // Android.Telephony (SMS are printed, not sent) and Android.Speech.Tts (speech is printed, not played).
 using System;
 using System.Collections.Generic;
@@ -141,11 +141,6 @@ namespace Android.Gms.Iid
         public static InstanceID GetInstance(Context context) => new InstanceID();
         public string GetToken(string authorizedEntity, string scope, Bundle extras) => Phone.Token;
     }
-}
-
-namespace Android.Gms.Common.Apis
-{
-    public class Api : Java.Lang.Object { }
 }
 
 namespace Android.Telephony
