@@ -53,33 +53,33 @@ namespace AlvaVel
         public double ConvertToDouble(string InputString)
         {
             if (InputString.Length == 0) { return 0; }
-            double Output;
-            bool HasComma = false;
+            double doubCon;
+            bool CommaOrDot = false;
             if (InputString.Contains(".")||InputString.Contains(","))
-            { HasComma = true; }
-            double.TryParse(InputString, out Output);
-            double.TryParse(InputString.Replace(".",","), out double Output2);
-            double.TryParse(InputString.Replace(",", "."), out double Output1);
+            { CommaOrDot = true; }
+            double.TryParse(InputString, out doubCon);
+            double.TryParse(InputString.Replace(".",","), out double doubConK);
+            double.TryParse(InputString.Replace(",", "."), out double doubConP);
             // The first candidate whose printed form equals the input wins. For example, "1,5"
             // under a comma culture returns 1.5.
-            if (Output.ToString() == InputString) { return Convert.ToDouble(InputString); }
-            if (Output2.ToString() == InputString) { return Convert.ToDouble(InputString); }
-            if (Output1.ToString() == InputString) { return Convert.ToDouble(InputString); }
-            if (HasComma) 
+            if (doubCon.ToString() == InputString) { return Convert.ToDouble(InputString); }
+            if (doubConK.ToString() == InputString) { return Convert.ToDouble(InputString); }
+            if (doubConP.ToString() == InputString) { return Convert.ToDouble(InputString); }
+            if (CommaOrDot) 
             { 
-                if(Output.ToString().Contains(".")||Output.ToString().Contains(",")) { return Output; }
+                if(doubCon.ToString().Contains(".")||doubCon.ToString().Contains(",")) { return doubCon; }
             }
-            if (HasComma)
+            if (CommaOrDot)
             {
-                if (Output2.ToString().Contains(".") || Output2.ToString().Contains(",")) { return Output2; }
+                if (doubConK.ToString().Contains(".") || doubConK.ToString().Contains(",")) { return doubConK; }
             }
-            if (HasComma)
+            if (CommaOrDot)
             {
-                if (Output1.ToString().Contains(".") || Output1.ToString().Contains(",")) { return Output1; }
+                if (doubConP.ToString().Contains(".") || doubConP.ToString().Contains(",")) { return doubConP; }
             }
             // Reached when no candidate round-trips and none prints with a separator, such as "2,0"
             // or "007": the candidate read with the culture's decimal separator is returned.
-            return System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator == "," ? Output2 : Output1;
+            return System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator == "," ? doubConK : doubConP;
 
         }
     }

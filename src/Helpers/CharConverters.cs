@@ -69,18 +69,18 @@ namespace AlvaVel.Helpers
             {
                 CommaOrDot = false;
             }
-                double.TryParse (InputString, out double test1);
-            double.TryParse(InputString.Replace(".", ","), out double test2);
-            double.TryParse(InputString.Replace(",", "."), out double test3);
-            if (test1.ToString() == InputString)
+                double.TryParse (InputString, out double doubCon);
+            double.TryParse(InputString.Replace(".", ","), out double doubConK);
+            double.TryParse(InputString.Replace(",", "."), out double doubConP);
+            if (doubCon.ToString() == InputString)
             {
                 return Convert.ToDouble(InputString);
             }
-            if (test2.ToString() == InputString)
+            if (doubConK.ToString() == InputString)
             {
                 return Convert.ToDouble(InputString);
             }
-            if (test3.ToString() == InputString)
+            if (doubConP.ToString() == InputString)
             {
                 return Convert.ToDouble(InputString);
             }
@@ -88,27 +88,27 @@ namespace AlvaVel.Helpers
             // is skipped here, because its result holds neither a dot nor a comma.
             if (CommaOrDot == true)
             {
-                if (test1.ToString().Contains(".") || test1.ToString().Contains(","))
+                if (doubCon.ToString().Contains(".") || doubCon.ToString().Contains(","))
                 {
-                    return test1;
+                    return doubCon;
                 }
             }
 
             if (CommaOrDot == true)
             {
-                if (test2.ToString().Contains(".") || test2.ToString().Contains(","))
+                if (doubConK.ToString().Contains(".") || doubConK.ToString().Contains(","))
                 {
-                    return test2;
+                    return doubConK;
                 }
             }
             if (CommaOrDot == true)
             {
-                if (test3.ToString().Contains(".") || test3.ToString().Contains(","))
+                if (doubConP.ToString().Contains(".") || doubConP.ToString().Contains(","))
                 {
-                    return test3;
+                    return doubConP;
                 }
             }
-            return System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator == "," ? test2 : test3;
+            return System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator == "," ? doubConK : doubConP;
         }
     }
 }

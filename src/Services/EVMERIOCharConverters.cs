@@ -72,23 +72,23 @@ namespace AlvaVel.Services
                     isDecimal = true;
 
                 //Try double
-                double.TryParse(InputString, out double OutDouble1);
+                double.TryParse(InputString, out double doubCon);
 
                 //Try Komma
-                double.TryParse(InputString.Replace(".", ","), out double OutDouble2);
+                double.TryParse(InputString.Replace(".", ","), out double doubConK);
 
                 //Try Point
-                double.TryParse(InputString.Replace(",", "."), out double OutDouble3);
+                double.TryParse(InputString.Replace(",", "."), out double doubConP);
 
                 // An input whose current-culture round trip reproduces it unchanged is returned as
                 // parsed. The comma and point variants are tried next.
-                if (OutDouble1.ToString() == InputString)
+                if (doubCon.ToString() == InputString)
                     return Convert.ToDouble(InputString);
 
-                if (OutDouble2.ToString() == InputString)
+                if (doubConK.ToString() == InputString)
                     return Convert.ToDouble(InputString);
 
-                if (OutDouble3.ToString() == InputString)
+                if (doubConP.ToString() == InputString)
                     return Convert.ToDouble(InputString);
 
                 // For inputs with a separator, the first variant that still shows a fractional
@@ -96,22 +96,22 @@ namespace AlvaVel.Services
                 // with the culture's decimal separator is returned, 0.0 if it could not be read.
                 if (isDecimal == true)
                 {
-                    if (OutDouble1.ToString().Contains(".") || OutDouble1.ToString().Contains(","))
-                        return (Double)OutDouble1;
+                    if (doubCon.ToString().Contains(".") || doubCon.ToString().Contains(","))
+                        return doubCon;
                 }
 
                 if (isDecimal == true)
                 {
-                    if (OutDouble2.ToString().Contains(".") || OutDouble2.ToString().Contains(","))
-                        return (Double)OutDouble2;
+                    if (doubConK.ToString().Contains(".") || doubConK.ToString().Contains(","))
+                        return doubConK;
                 }
 
                 if (isDecimal == true)
                 {
-                    if (OutDouble3.ToString().Contains(".") || OutDouble3.ToString().Contains(","))
-                        return (Double)OutDouble3;
+                    if (doubConP.ToString().Contains(".") || doubConP.ToString().Contains(","))
+                        return doubConP;
                 }
-                return System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator == "," ? OutDouble2 : OutDouble3;
+                return System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator == "," ? doubConK : doubConP;
             }
         }
     }

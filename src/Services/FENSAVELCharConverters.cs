@@ -65,18 +65,18 @@ namespace AlvaVel.Services
             // The input is parsed three times: as given, with '.' replaced by ',', and with ','
             // replaced by '.', a parse that fails giving 0. The first parse whose ToString
             // reproduces the input wins.
-            double.TryParse(InputString, out double x);
-            double.TryParse(InputString.Replace(".", ","), out double x2);
-            double.TryParse(InputString.Replace(",", "."), out double x3);
-            if (x.ToString() == InputString)
+            double.TryParse(InputString, out double doubCon);
+            double.TryParse(InputString.Replace(".", ","), out double doubConK);
+            double.TryParse(InputString.Replace(",", "."), out double doubConP);
+            if (doubCon.ToString() == InputString)
             {
                 return Convert.ToDouble(InputString);
             }
-            if (x2.ToString() == InputString)
+            if (doubConK.ToString() == InputString)
             {
                 return Convert.ToDouble(InputString);
             }
-            if (x3.ToString() == InputString)
+            if (doubConP.ToString() == InputString)
             {
                 return Convert.ToDouble(InputString);
             }
@@ -86,27 +86,27 @@ namespace AlvaVel.Services
             // separator is returned.
             if (containsSeperator)
             {
-                if (x.ToString().Contains(".") || x.ToString().Contains(","))
+                if (doubCon.ToString().Contains(".") || doubCon.ToString().Contains(","))
                 {
-                    return x;
+                    return doubCon;
                 }
             }
 
             if (containsSeperator)
             {
-                if (x2.ToString().Contains(".") || x2.ToString().Contains(","))
+                if (doubConK.ToString().Contains(".") || doubConK.ToString().Contains(","))
                 {
-                    return x2;
+                    return doubConK;
                 }
             }
             if (containsSeperator)
             {
-                if (x3.ToString().Contains(".") || x3.ToString().Contains(","))
+                if (doubConP.ToString().Contains(".") || doubConP.ToString().Contains(","))
                 {
-                    return x3;
+                    return doubConP;
                 }
             }
-            return System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator == "," ? x2 : x3;
+            return System.Globalization.NumberFormatInfo.CurrentInfo.NumberDecimalSeparator == "," ? doubConK : doubConP;
 
 
         }
