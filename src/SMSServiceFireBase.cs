@@ -257,7 +257,7 @@ namespace AlvaVel
             BW0utilitys _Utils = new BW0utilitys();
             string SMSSIM = "";
             string AlertSMS1 = "", AlertSMS2 = "", AlertSMS3 = "", AlertSMS4 = "", AlertSMS5 = "";
-            int SMSCounter = 0;
+            int SIM = 0;
             var rAlertSMS1 = await _Utils.Vretrieveset("AlertSMS1"); if (rAlertSMS1 != null) { AlertSMS1 = rAlertSMS1.ToString(); }
             var rAlertSMS2 = await _Utils.Vretrieveset("AlertSMS2"); if (rAlertSMS2 != null) { AlertSMS2 = rAlertSMS2.ToString(); }
             var rAlertSMS3 = await _Utils.Vretrieveset("AlertSMS3"); if (rAlertSMS3 != null) { AlertSMS3 = rAlertSMS3.ToString(); }
@@ -266,36 +266,36 @@ namespace AlvaVel
             if (AlertSMS1 != "" && AlertSMS1 != null)
             {
                 SMSSIM = await _Utils.Vretrieveset("SMS1SIM") ?? "";
-                if (SMSSIM.Contains("1")) { SMSCounter = 1; } else { SMSCounter = 0; }
-                await SendSMS(AlertSMS1, Message, SMSCounter);
+                if (SMSSIM.Contains("1")) { SIM = 1; } else { SIM = 0; }
+                await SendSMS(AlertSMS1, Message, SIM);
             }
 
             if (AlertSMS2 != "" && AlertSMS1 != null)
             {
                 SMSSIM = await _Utils.Vretrieveset("SMS2SIM") ?? "";
-                if (SMSSIM.Contains("1")) { SMSCounter = 1; } else { SMSCounter = 0; }
-                await SendSMS(AlertSMS2, Message, SMSCounter);
+                if (SMSSIM.Contains("1")) { SIM = 1; } else { SIM = 0; }
+                await SendSMS(AlertSMS2, Message, SIM);
             }
 
             if (AlertSMS3 != "" && AlertSMS1 != null)
             {
                 SMSSIM = await _Utils.Vretrieveset("SMS3SIM") ?? "";
-                if (SMSSIM.Contains("1")) { SMSCounter = 1; } else { SMSCounter = 0; }
-                await SendSMS(AlertSMS3, Message, SMSCounter);
+                if (SMSSIM.Contains("1")) { SIM = 1; } else { SIM = 0; }
+                await SendSMS(AlertSMS3, Message, SIM);
             }
 
             if (AlertSMS4 != "" && AlertSMS1 != null)
             {
                 SMSSIM = await _Utils.Vretrieveset("SMS4SIM") ?? "";
-                if (SMSSIM.Contains("1")) { SMSCounter = 1; } else { SMSCounter = 0; }
-                await SendSMS(AlertSMS4, Message, SMSCounter);
+                if (SMSSIM.Contains("1")) { SIM = 1; } else { SIM = 0; }
+                await SendSMS(AlertSMS4, Message, SIM);
             }
 
             if (AlertSMS5 != "" && AlertSMS1 != null)
             {
                 SMSSIM = await _Utils.Vretrieveset("SMS5SIM") ?? "";
-                if (SMSSIM.Contains("1")) { SMSCounter = 1; } else { SMSCounter = 0; }
-                await SendSMS(AlertSMS5, Message, SMSCounter);
+                if (SMSSIM.Contains("1")) { SIM = 1; } else { SIM = 0; }
+                await SendSMS(AlertSMS5, Message, SIM);
             }
 
             return true;

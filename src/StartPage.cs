@@ -40,7 +40,7 @@ namespace AlvaVel
 		TextView Text2; 
         ImageView btnSMS;
 		ImageView imageRTM;
-		TextView mywidget;
+		TextView textmarquee;
 		List<FeedItem> RSSOutput;
 		double Meter = 0;
 		double R1 = 0;
@@ -183,8 +183,8 @@ namespace AlvaVel
 
 		    Text2 = View.FindViewById<TextView>(Resource.Id.textView2);
             btnSMS = View.FindViewById<ImageView>(Resource.Id.btnSMS);
-            mywidget = View.FindViewById<TextView>(Resource.Id.textmarquee);
-			mywidget.Selected = true;
+            textmarquee = View.FindViewById<TextView>(Resource.Id.textmarquee);
+			textmarquee.Selected = true;
 			// check if UserCall is a indikator
 			if (!UserCall)
 			{
@@ -238,9 +238,9 @@ namespace AlvaVel
                     mainHandler.Post(async () =>
                    {
                        var resources = Resources;
-                       mywidget.Text = "Funktionalität eingeschränkt: Sie sind gerade nicht mit dem Internet verbunden.";
+                       textmarquee.Text = "Funktionalität eingeschränkt: Sie sind gerade nicht mit dem Internet verbunden.";
 
-					   mywidget.Visibility = ViewStates.Visible;
+					   textmarquee.Visibility = ViewStates.Visible;
 					   Boolean DoLoop = true;
 					   int DoCount = 0;
 					   do
@@ -255,7 +255,7 @@ namespace AlvaVel
 
 						   if (!isOnline)
 						   {
-							   mywidget.Visibility = ViewStates.Visible;
+							   textmarquee.Visibility = ViewStates.Visible;
 						   }
 						   else
 						   {
@@ -270,7 +270,7 @@ namespace AlvaVel
 					   } while (DoLoop == true);
 					   if(isOnline)
 						{
-							mywidget.Visibility = ViewStates.Gone;
+							textmarquee.Visibility = ViewStates.Gone;
 						}
 					   
 				   });
@@ -369,11 +369,11 @@ namespace AlvaVel
 
                 bool showText = false;
                 // Any stored value containing "1" turns on the red limited-use warning.
-                string myResult9 = await _Utility.Vretrieveset("FLWarnung");
+                string rFLWarnung = await _Utility.Vretrieveset("FLWarnung");
 
-                if (myResult9 != null)
+                if (rFLWarnung != null)
                 {
-                    if (myResult9.ToString().Contains("1") == true)
+                    if (rFLWarnung.ToString().Contains("1") == true)
                     {
                         showText = true;
                     }
@@ -409,12 +409,12 @@ namespace AlvaVel
 			if (!isOnline)
 			{
 				var resources = Resources;
-				mywidget.Text = "Funktionalität eingeschränkt: Sie sind gerade nicht mit dem Internet verbunden.";
-				mywidget.Visibility = ViewStates.Visible;
+				textmarquee.Text = "Funktionalität eingeschränkt: Sie sind gerade nicht mit dem Internet verbunden.";
+				textmarquee.Visibility = ViewStates.Visible;
 			}
 			else
 			{
-				mywidget.Visibility = ViewStates.Gone;
+				textmarquee.Visibility = ViewStates.Gone;
 			}
 		}
 
@@ -427,10 +427,10 @@ namespace AlvaVel
 
 			// Change by Button
 			Boolean ExpressNews = false;
-			string myResult7 = await _Utility.Vretrieveset("ExpressNews");
-			if (myResult7 != null)
+			string rExpressNews = await _Utility.Vretrieveset("ExpressNews");
+			if (rExpressNews != null)
 			{
-				if (myResult7.ToString().Contains("1") == true)
+				if (rExpressNews.ToString().Contains("1") == true)
 				{
 					ExpressNews = true;
 				}
@@ -476,14 +476,14 @@ namespace AlvaVel
 				ExpressNews = false;
 			}
 
-			var tResult5 = "";
+			var firstTitle = "";
 
 			if (RSSOutput != null)
 			{
 				if (RSSOutput.Count > 0)
 				{
-					tResult5 = (RSSOutput[0].Title).ToString();
-					string ttResult5 = "EILMELDUNG : ";
+					firstTitle = (RSSOutput[0].Title).ToString();
+					string tickerText = "EILMELDUNG : ";
 					int ind = 0;
 
 					// Titles are appended until the ticker text is at least 100 characters,
@@ -492,7 +492,7 @@ namespace AlvaVel
 					// times.
 					do
 					{
-						ttResult5 = ttResult5 + " " + (RSSOutput[ind].Title).ToString() + " .... ";
+						tickerText = tickerText + " " + (RSSOutput[ind].Title).ToString() + " .... ";
 						// The inner loop walks indexes 1 to Count-1 and stops when ind reaches the
 						// last index. With exactly one item it is skipped entirely.
 						if (RSSOutput.Count > 1)
@@ -500,39 +500,39 @@ namespace AlvaVel
 							do
 							{
 								ind = ind + 1;
-								ttResult5 = ttResult5 + " " + (RSSOutput[ind].Title).ToString() + " .... ";
+								tickerText = tickerText + " " + (RSSOutput[ind].Title).ToString() + " .... ";
 							} while ((RSSOutput.Count - 1) != ind);
 						}
 
 						ind = 0;
-					} while (ttResult5.Length < 100);
+					} while (tickerText.Length < 100);
 
 
-					mywidget.Text = ttResult5;
+					textmarquee.Text = tickerText;
 
-					mywidget.Visibility = ViewStates.Visible;
+					textmarquee.Visibility = ViewStates.Visible;
 					btnSMS.Visibility = ViewStates.Gone;
 
 					if (MainActivity.SpeachOn)
 					{
 						var _TTS = new TextToSpeechImplementation();
-						_TTS.Speak(Application.Context, "Es liegt eine Eilmeldung vor. Diese lautet wie folgt: " + tResult5);
+						_TTS.Speak(Application.Context, "Es liegt eine Eilmeldung vor. Diese lautet wie folgt: " + firstTitle);
 					}
 
 					// The handler is taken off first, so repeated checks keep one on the ticker.
-					mywidget.Click -= Mywidget_Click;
-					mywidget.Click += Mywidget_Click;
+					textmarquee.Click -= Textmarquee_Click;
+					textmarquee.Click += Textmarquee_Click;
 				}
 				else
 				{
-					mywidget.Visibility = ViewStates.Gone;
+					textmarquee.Visibility = ViewStates.Gone;
 					btnSMS.Visibility = ViewStates.Visible;
 				}
 			}    
         }
 
 
-		private void Mywidget_Click(object sender, EventArgs e)
+		private void Textmarquee_Click(object sender, EventArgs e)
 		{
 			Intent intent = new Intent(Application.Context, typeof(WebPageToastExpress));
 			intent.AddFlags(ActivityFlags.ClearTop | ActivityFlags.NewTask);
@@ -762,7 +762,7 @@ namespace AlvaVel
 
             if (b == true)
             {
-                var _TTS2 = new TextToSpeechImplementation();
+                var _TTS = new TextToSpeechImplementation();
                 string msgTitle = "";
                 string msgText = "";
                 string TTS = "";
@@ -802,15 +802,15 @@ namespace AlvaVel
 				}
 
 
-				AndroidX.AppCompat.App.AlertDialog.Builder alert3 = new AndroidX.AppCompat.App.AlertDialog.Builder(Activity);
-                alert3.SetPositiveButton("(OK) Einrichtung aktivieren", SUW_True); // SUW Berechtigungsassitent
-                alert3.SetNegativeButton("Abbruch", SUW_False);
-                alert3.SetMessage(msgText);
-                alert3.SetTitle(msgTitle);
-                alert3.Show();
+				AndroidX.AppCompat.App.AlertDialog.Builder alert = new AndroidX.AppCompat.App.AlertDialog.Builder(Activity);
+                alert.SetPositiveButton("(OK) Einrichtung aktivieren", SUW_True); // SUW Berechtigungsassitent
+                alert.SetNegativeButton("Abbruch", SUW_False);
+                alert.SetMessage(msgText);
+                alert.SetTitle(msgTitle);
+                alert.Show();
                 if (MainActivity.SpeachOn)
                 {
-                    _TTS2.Speak(Activity, TTS);
+                    _TTS.Speak(Activity, TTS);
                 }
                 // A missing send permission stops here. With only the receive permission missing,
                 // the dialog below is shown and the alarm is still sent.
@@ -820,7 +820,7 @@ namespace AlvaVel
             // appears only on devices flagged for SMS receive.
             if ((msgReceiver == true) && (msgSender == false))
             {
-                var _TTS2 = new TextToSpeechImplementation();
+                var _TTS = new TextToSpeechImplementation();
                 string msgTitle = "";
                 string msgText = "";
                 string TTS = "";
@@ -870,15 +870,15 @@ namespace AlvaVel
                 }                      
 
 
-                AndroidX.AppCompat.App.AlertDialog.Builder alert3 = new AndroidX.AppCompat.App.AlertDialog.Builder(Activity);
-                alert3.SetPositiveButton("(OK) Einrichtung aktivieren", SUW_True); // SUW Berechtigungsassitent
-                alert3.SetNegativeButton("Abbruch", SUW_False);
-                alert3.SetMessage(msgText);
-                alert3.SetTitle(msgTitle);
-                alert3.Show();
+                AndroidX.AppCompat.App.AlertDialog.Builder alert = new AndroidX.AppCompat.App.AlertDialog.Builder(Activity);
+                alert.SetPositiveButton("(OK) Einrichtung aktivieren", SUW_True); // SUW Berechtigungsassitent
+                alert.SetNegativeButton("Abbruch", SUW_False);
+                alert.SetMessage(msgText);
+                alert.SetTitle(msgTitle);
+                alert.Show();
                 if (MainActivity.SpeachOn)
                 {
-                    _TTS2.Speak(Activity, TTS);
+                    _TTS.Speak(Activity, TTS);
                 }
 
             }
@@ -929,22 +929,22 @@ namespace AlvaVel
 			string _GeoMSGID = "";
 			string _Entfernung = "0";
 
-			var myResult1 = await _utilitys.Vretrieveset("GeoMSGID");
-			if (myResult1 != null)
+			var rGeoMSGID = await _utilitys.Vretrieveset("GeoMSGID");
+			if (rGeoMSGID != null)
 			{
-				_GeoMSGID = (myResult1).ToString();
+				_GeoMSGID = (rGeoMSGID).ToString();
 			}
-			var myResult2 = await _utilitys.Vretrieveset("Entfernung");
-			if (myResult2 != null)
+			var rEntfernung = await _utilitys.Vretrieveset("Entfernung");
+			if (rEntfernung != null)
 			{
-				_Entfernung = (myResult2).ToString();
+				_Entfernung = (rEntfernung).ToString();
 			}
 
 			string _DeviceID = "";
-			var myResult3 = await _utilitys.Vretrieveset("DeviceID");
-			if (myResult3 != null)
+			var rDeviceID = await _utilitys.Vretrieveset("DeviceID");
+			if (rDeviceID != null)
 			{
-				_DeviceID = (myResult3).ToString();
+				_DeviceID = (rDeviceID).ToString();
 			}
 			else
 			{
@@ -952,10 +952,10 @@ namespace AlvaVel
 				_DeviceID = "0";
 			}
 
-			var myResult4 = await _utilitys.Vretrieveset("GeoSearchMe");
-			if (myResult4 != null)
+			var rGeoSearchMe = await _utilitys.Vretrieveset("GeoSearchMe");
+			if (rGeoSearchMe != null)
 			{
-				_GeoSearchMe = (myResult4).ToString();
+				_GeoSearchMe = (rGeoSearchMe).ToString();
 			}
 			else
 			{
@@ -1157,10 +1157,10 @@ namespace AlvaVel
             // without sending.
             if ((VariablenPublic.AlertSMS1 == "") || (VariablenPublic.AlertSMS1 == null))
             {
-                var _TTS2 = new TextToSpeechImplementation();
+                var _TTS = new TextToSpeechImplementation();
 
 
-				string msgText3 = "Fehler in der Konfiguration: \n \n- Sie haben keine SMS Nummer " +
+				string msgText = "Fehler in der Konfiguration: \n \n- Sie haben keine SMS Nummer " +
 						"hinterlegt. Daher kann der Alarm nicht gesendet werden. Aktivieren Sie für die Search & Rescue Funktion " +
 						"auch den SMS-Empfang über 'Mich finden'. ";
 
@@ -1168,27 +1168,27 @@ namespace AlvaVel
 						"Sie haben keine SMS Nummer " +
 						"hinterlegt. Daher kann der Alarm nicht gesendet werden.";
 
-				TextView emailConfirm3 = new TextView(Android.App.Application.Context);
+				TextView msgTextView = new TextView(Android.App.Application.Context);
 				if (Build.VERSION.SdkInt >= Android.OS.BuildVersionCodes.N)
 				{
-					emailConfirm3.TextFormatted = Android.Text.Html.FromHtml(msgText3, Android.Text.FromHtmlOptions.ModeLegacy);
+					msgTextView.TextFormatted = Android.Text.Html.FromHtml(msgText, Android.Text.FromHtmlOptions.ModeLegacy);
 				}
 				else
 				{
-					emailConfirm3.TextFormatted = Android.Text.Html.FromHtml(msgText3);
+					msgTextView.TextFormatted = Android.Text.Html.FromHtml(msgText);
 				}
 
-				emailConfirm3.MovementMethod = LinkMovementMethod.Instance;
-                AndroidX.AppCompat.App.AlertDialog.Builder alert3 = new AndroidX.AppCompat.App.AlertDialog.Builder(Activity);
-                alert3.SetPositiveButton("OK", AVR_True);
+				msgTextView.MovementMethod = LinkMovementMethod.Instance;
+                AndroidX.AppCompat.App.AlertDialog.Builder alert = new AndroidX.AppCompat.App.AlertDialog.Builder(Activity);
+                alert.SetPositiveButton("OK", AVR_True);
 
-                alert3.SetMessage(msgText3);
-                alert3.SetTitle("Warnung !");
-                alert3.Show();
+                alert.SetMessage(msgText);
+                alert.SetTitle("Warnung !");
+                alert.Show();
 
                 if (MainActivity.SpeachOn)
                 {
-                    _TTS2.Speak(Android.App.Application.Context, TTSFeedback);
+                    _TTS.Speak(Android.App.Application.Context, TTSFeedback);
                 }
 
 

@@ -24,7 +24,7 @@ namespace AlvaVel.Fragments
     {
         private GridView gridview;
         private WebPageToastF Xwebpagetoast; 
-        private Spinner spinner2;
+        private Spinner spinner;
         private Bitmap myBitmap;
         private ProgressBar progressbar;
         private ImageView imageStatus;
@@ -184,7 +184,7 @@ namespace AlvaVel.Fragments
             try
             {
                 gridview = View.FindViewById<GridView>(Resource.Id.RSSWgridview);
-                spinner2 = View.FindViewById<Spinner>(Resource.Id.RSSWTitle3);
+                spinner = View.FindViewById<Spinner>(Resource.Id.RSSWTitle3);
                 progressbar = View.FindViewById<ProgressBar>(Resource.Id.RSSWprogressBar1);
                 imageStatus = View.FindViewById<ImageView>(Resource.Id.RSSWimageView1);
                 swipeContainer = View.FindViewById<SwipeRefreshLayout>(Resource.Id.swipeContainer);
@@ -309,7 +309,7 @@ namespace AlvaVel.Fragments
 
                 try
                 {
-                    spinner2.ItemSelected += spinner2_ItemSelected;
+                    spinner.ItemSelected += spinner_ItemSelected;
                 }
                 catch
                 { }
@@ -318,14 +318,14 @@ namespace AlvaVel.Fragments
                 {
                     var adapter = ArrayAdapter<string>.CreateFromResource(Context, Resource.Array.RSSTitle, Android.Resource.Layout.SimpleSpinnerItem);
                     adapter.SetDropDownViewResource(Android.Resource.Layout.SimpleSpinnerDropDownItem);
-                    spinner2.Adapter = adapter;
-                    spinner2.Visibility = ViewStates.Visible;
+                    spinner.Adapter = adapter;
+                    spinner.Visibility = ViewStates.Visible;
                 }
             }
             else
             {
-                spinner2.ItemSelected -= spinner2_ItemSelected;
-                spinner2.Visibility = ViewStates.Invisible;
+                spinner.ItemSelected -= spinner_ItemSelected;
+                spinner.Visibility = ViewStates.Invisible;
                 LinearLayout.LayoutParams frp2 = new LinearLayout.LayoutParams(ViewGroup.LayoutParams.WrapContent,
                                                                           ViewGroup.LayoutParams.WrapContent
                                                                          );
@@ -565,15 +565,13 @@ namespace AlvaVel.Fragments
 
                             Speach.Speak(Context, "Unsere neusten Artikel");
                             await Task.Delay(3000);
-                                int i11 = 0;
+                                int index = 0;
                                 do
                                 {
-                                    var ii1 = i11 + 1;
-                                    var artno1 = "Artikel " + ii1.ToString() + " : ";
-                                    Speach.Speak(Context, artno1 + RSSOutput[i11].Title);
+                                    Speach.Speak(Context, "Artikel " + (index + 1) + " : " + RSSOutput[index].Title);
                                     await Task.Delay(5000);
-                                    i11++;
-                                } while ((i11 < 2) && (i11 < RSSOutput.Count));
+                                    index++;
+                                } while ((index < 2) && (index < RSSOutput.Count));
                             }
                         }
 
@@ -1084,7 +1082,7 @@ namespace AlvaVel.Fragments
         /// Each spinner position maps to one topic feed URL. When speech is on, the topic name is
         /// announced and SpinnerUpdate is set.
         /// </summary>
-        private async void spinner2_ItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
+        private async void spinner_ItemSelected(object sender, AdapterView.ItemSelectedEventArgs e)
         {
             
             if (e != null)
