@@ -183,11 +183,11 @@ namespace AlvaVel
                     // The fields are swapped only so that GetSasToken signs with this hub's key,
                     // then restored so CreateServiceBusMSG keeps its own settings.
                     var tConnectionString=connectionString;
-                    var tserviceNNameSpace = serviceNameSpace;
+                    var tserviceNameSpace = serviceNameSpace;
                     connectionString = Iconnstr;
                     serviceNameSpace = "hubone";
                     var SaSTokeni = GetSasToken("hubone");
-                    serviceNameSpace = tserviceNNameSpace;
+                    serviceNameSpace = tserviceNameSpace;
                     connectionString = tConnectionString;
                     var requesti = new HttpRequestMessage(HttpMethod.Post, Iuri);
                     requesti.Content = new StringContent(toast);
@@ -211,11 +211,11 @@ namespace AlvaVel
                 using (var httpClient = new HttpClient())
                 {
                     var tConnectionString = connectionString;
-                    var tserviceNNameSpace = serviceNameSpace;
+                    var tserviceNameSpace = serviceNameSpace;
                     connectionString = connStrf;
                     serviceNameSpace = "hubtwo";
                     var SaSToken = GetSasToken("hubtwo");
-                    serviceNameSpace = tserviceNNameSpace;
+                    serviceNameSpace = tserviceNameSpace;
                     connectionString = tConnectionString;
                     var request = new HttpRequestMessage(HttpMethod.Post, Furi);
                     request.Content = new StringContent(toast);
@@ -238,11 +238,11 @@ namespace AlvaVel
                 using (var httpClient = new HttpClient())
                 {
                     var tConnectionString = connectionString;
-                    var tserviceNNameSpace = serviceNameSpace;
+                    var tserviceNameSpace = serviceNameSpace;
                     connectionString = AconnStr;
                     serviceNameSpace = "hubthree";
                     var SaSToken = GetSasToken("hubthree");
-                    serviceNameSpace = tserviceNNameSpace;
+                    serviceNameSpace = tserviceNameSpace;
                     connectionString = tConnectionString;
                     // The text is escaped as a JSON string, so a quote or backslash keeps it valid.
                     string SToast = @"{""data"":{""message"":""" + HttpUtility.JavaScriptStringEncode(toast) + @"""}}";
@@ -266,11 +266,11 @@ namespace AlvaVel
                 using (var httpClient = new HttpClient())
                 {
                     var tConnectionString = connectionString;
-                    var tserviceNNameSpace = serviceNameSpace;
+                    var tserviceNameSpace = serviceNameSpace;
                     connectionString = AConnStrf;
                     serviceNameSpace = "hubfour";
                     var SaSToken = GetSasToken("hubfour");
-                    serviceNameSpace = tserviceNNameSpace;
+                    serviceNameSpace = tserviceNameSpace;
                     connectionString = tConnectionString;
                     string SToast = @"{""data"":{""message"":""" + HttpUtility.JavaScriptStringEncode(toast) + @"""}}";
                     var request = new HttpRequestMessage(HttpMethod.Post, Aurif);

@@ -339,7 +339,7 @@ namespace AlvaVel.Common
                     serviceNameSpace = "euschwerbandroid";
 
                     // Construct SAS token from connString for euschwerbandroid.
-                    string sastokensentf = GetSasToken("euschwerbandroid");
+                    string sastokensent = GetSasToken("euschwerbandroid");
 
                     serviceNameSpace = ContxserviceNameSpace;
                     connectionString = ContxconnectionString;
@@ -349,7 +349,7 @@ namespace AlvaVel.Common
                     // Create and send HTTP POST.
                     var httpRequest = new HttpRequestMessage(HttpMethod.Post, Auri);
                     httpRequest.Content = new StringContent(toastText);
-                    httpRequest.Headers.Add("Authorization", sastokensentf);
+                    httpRequest.Headers.Add("Authorization", sastokensent);
                     httpRequest.Headers.Add("ServiceBusNotification-Format", "gcm");
                     httpRequest.Content.Headers.ContentType = new System.Net.Http.Headers.MediaTypeHeaderValue("application/json");
                   

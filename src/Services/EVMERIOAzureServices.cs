@@ -223,20 +223,20 @@ namespace AlvaVel.Services
                     // GetSasToken reads the shared fields, so they are switched to this hub for
                     // the token and then put back. Concurrent calls on the same instance could
                     // interleave these changes.
-                    string st1 = connectionString;
-                    string st2 = serviceNameSpace;
+                    string tconnectionString = connectionString;
+                    string tserviceNameSpace = serviceNameSpace;
 
 
                     connectionString= connStr;
                     serviceNameSpace = "newseuschwerpremium";
-                    string tokenApple = GetSasToken("newseuschwerpremium");
+                    string tokenWindows = GetSasToken("newseuschwerpremium");
 
-                    serviceNameSpace = st2;
-                    connectionString = st1;
+                    serviceNameSpace = tserviceNameSpace;
+                    connectionString = tconnectionString;
 
                     var requestMessage = new HttpRequestMessage(HttpMethod.Post, uri);
                     requestMessage.Content = new StringContent(toast);
-                    requestMessage.Headers.Add("Authorization", tokenApple);
+                    requestMessage.Headers.Add("Authorization", tokenWindows);
                     requestMessage.Headers.Add("ServiceBusNotification-Format", "windows");
 
                     requestMessage.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
@@ -262,20 +262,20 @@ namespace AlvaVel.Services
             {
                 using (var httpClient = new HttpClient())
                 {
-                    string st1 = connectionString;
-                    string st2 = serviceNameSpace;
+                    string tconnectionString = connectionString;
+                    string tserviceNameSpace = serviceNameSpace;
 
 
                     connectionString= connStrf;
                     serviceNameSpace = "euschwerfree";
-                    string tokenApple = GetSasToken("euschwerfree");
+                    string tokenWindows = GetSasToken("euschwerfree");
 
-                    serviceNameSpace = st2;
-                    connectionString = st1;
+                    serviceNameSpace = tserviceNameSpace;
+                    connectionString = tconnectionString;
 
                     var requestMessage = new HttpRequestMessage(HttpMethod.Post, Furi);
                     requestMessage.Content = new StringContent(toast);
-                    requestMessage.Headers.Add("Authorization", tokenApple);
+                    requestMessage.Headers.Add("Authorization", tokenWindows);
                     requestMessage.Headers.Add("ServiceBusNotification-Format", "windows");
 
                     requestMessage.Content.Headers.ContentType = new MediaTypeHeaderValue("application/octet-stream");
@@ -299,15 +299,15 @@ namespace AlvaVel.Services
             {
                 using (var httpClient = new HttpClient())
                 {
-                    string st1 = connectionString;
-                    string st2 = serviceNameSpace;
+                    string tconnectionString = connectionString;
+                    string tserviceNameSpace = serviceNameSpace;
 
                     connectionString= AconnStr;
                     serviceNameSpace = "euschwerbandroid";
                     string tokenAndroid = GetSasToken("euschwerbandroid");
 
-                    serviceNameSpace = st2;
-                    connectionString = st1;
+                    serviceNameSpace = tserviceNameSpace;
+                    connectionString = tconnectionString;
                     // The toast text is escaped as a JSON string, so a quote or backslash in it
                     // keeps the payload valid.
                     string payloadA = "{\"data\":{\"message\":\"" + HttpUtility.JavaScriptStringEncode(toast) + "\"}}";
@@ -337,15 +337,15 @@ namespace AlvaVel.Services
             {
                 using (var httpClient = new HttpClient())
                 {
-                    string st1 = connectionString;
-                    string st2 = serviceNameSpace;
+                    string tconnectionString = connectionString;
+                    string tserviceNameSpace = serviceNameSpace;
 
                     connectionString= AConnStrf;
                     serviceNameSpace = "euschwerbandroidfree";
                     string tokenAndroid = GetSasToken("euschwerbandroidfree");
 
-                    serviceNameSpace = st2;
-                    connectionString = st1;
+                    serviceNameSpace = tserviceNameSpace;
+                    connectionString = tconnectionString;
                     string payloadA = "{\"data\":{\"message\":\"" + HttpUtility.JavaScriptStringEncode(toast) + "\"}}";
 
                     var requestMessage = new HttpRequestMessage(HttpMethod.Post, Aurif);

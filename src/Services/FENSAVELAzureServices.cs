@@ -51,16 +51,16 @@ namespace AlvaVel.Services
 
             bool SendSwitch = true;
 
-            var task = await _utils.Vretrieveset("SRNummer");
-            if (task != null)
+            var rSRNummer = await _utils.Vretrieveset("SRNummer");
+            if (rSRNummer != null)
             {
-                SRNummer = task.ToString();
+                SRNummer = rSRNummer.ToString();
             }
 
-            var task2 = await _utils.Vretrieveset("DebugSwitch");
-            if (task2 != null)
+            var rDebugSwitch = await _utils.Vretrieveset("DebugSwitch");
+            if (rDebugSwitch != null)
             {
-                DebugSwitch = task2.ToString();
+                DebugSwitch = rDebugSwitch.ToString();
             }
 
 
@@ -112,7 +112,7 @@ namespace AlvaVel.Services
 
                     // The body is the local time followed by a colon and the message. The time
                     // format depends on the current culture.
-                    var jsonContent = String.Format("{0}:", DateTime.Now) + IncommingMSG;
+                    var messageString = String.Format("{0}:", DateTime.Now) + IncommingMSG;
                     // The request path uses the caller's QueueName, and GetSasToken signs the same
                     // name, so the token's resource URI matches the POST target.
                     var uri = "https://" + serviceNameSpace + ".servicebus.example/" + QueueName + "/messages?timeout=60";
@@ -134,12 +134,12 @@ namespace AlvaVel.Services
                     httpClient.DefaultRequestHeaders.Add("Authorization", SASToken);
                     httpClient.DefaultRequestHeaders.Add("BrokerProperties", brokerProperties);
                     httpClient.DefaultRequestHeaders.Add("Priority", "High");
-                    var content = new StringContent(jsonContent, Encoding.UTF8);
+                    var content = new StringContent(messageString, Encoding.UTF8);
                     // Content-Type is a content header, so it is set on the body.
                     content.Headers.ContentType = MediaTypeHeaderValue.Parse(contentType);
-                    var result = await httpClient.PostAsync(uri, content);
-                    var content2 = await result.Content.ReadAsStringAsync();
-                    if (!result.IsSuccessStatusCode)
+                    var response = await httpClient.PostAsync(uri, content);
+                    var responseString = await response.Content.ReadAsStringAsync();
+                    if (!response.IsSuccessStatusCode)
                     {
                         return false;
                     }
@@ -174,9 +174,9 @@ namespace AlvaVel.Services
             // The expiry is 20 minutes after the current UTC time, written as seconds since
             // 1970-01-01. For example, 12:00:00 UTC on a day whose midnight is 1700000000 gives
             // 1700043600 + 1200 = 1700044800.
-            var timespan = DateTime.UtcNow;
-            timespan = timespan.AddMinutes(20);
-            expireTimeInSeconds = (int)timespan.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
+            var expiresOnDate = DateTime.UtcNow;
+            expiresOnDate = expiresOnDate.AddMinutes(20);
+            expireTimeInSeconds = (int)expiresOnDate.Subtract(new DateTime(1970, 1, 1)).TotalSeconds;
             signature = GetSignature(resourceUri, SharedAccessKey, expireTimeInSeconds);
 
             // The resource URI and the base64 signature are URL-encoded because both can contain
