@@ -50,10 +50,10 @@ namespace AlvaVel
             {
                 if (SRNummer != null && DebSw != null)
                 {
-                    if (DebSw.ToString().Contains("1"))
+                    if (DebSw.Contains("1"))
                     {
                         SendSwitch = true;
-                        IncommingMSG = SRNummer.ToString() + ": " + IncommingMSG;
+                        IncommingMSG = SRNummer + ": " + IncommingMSG;
 
                         serviceNameSpace = "debugbus";
                         connectionString = "Endpoint=sb://debugbus.servicebus.windows.net/;SharedAccessKeyName=ListinerSend;SharedAccessKey=<debug-bus-key>";
@@ -89,7 +89,7 @@ namespace AlvaVel
 
                     // timeout=60 is a server-side limit in seconds and is separate from the
                     // five-minute client timeout below.
-                    var serviceBusPath = "https://" + serviceNameSpace.ToString() + ".servicebus.windows.net/" + QueueName.ToString() + "/messages?timeout=60";
+                    var serviceBusPath = "https://" + serviceNameSpace + ".servicebus.windows.net/" + QueueName + "/messages?timeout=60";
                     var mediaType = "application/atom+xml;type=entry;charset=utf-8";
                     // A new HttpClient is made on every send and released when the send is done.
                     using var httpClient = new HttpClient();
@@ -147,7 +147,7 @@ namespace AlvaVel
 
             SharedAccessKeyName = rawValues["SharedAccessKeyName"];
             SharedAccessKey = rawValues["SharedAccessKey"];
-            var targetUri = "https://" + serviceNameSpace.ToString() + ".servicebus.windows.net/" + resourceName.ToString();
+            var targetUri = "https://" + serviceNameSpace + ".servicebus.windows.net/" + resourceName;
 
             // Expiry is Unix seconds twenty minutes ahead; e.g. 1,700,000,000 now gives
             // se=1,700,001,200.

@@ -42,10 +42,10 @@ namespace AlvaVel
             {
                 if(SRNummer != null && DebugSwitch != null)
                 { 
-                    if (DebugSwitch.ToString().Contains("1"))
+                    if (DebugSwitch.Contains("1"))
                     {
                         SendSwitch = true;
-                        IncommingMSG = SRNummer.ToString() + ": " + IncommingMSG;
+                        IncommingMSG = SRNummer + ": " + IncommingMSG;
                     }
                     else
                     {

@@ -37,8 +37,8 @@ namespace AlvaVel
             string VResult = remoteInput?.GetCharSequence("extra_voice_reply") ?? string.Empty;
 
             // Missing DeviceID or ReceiverID values are sent as "NO".
-            var rDeviceID = _Utils.Vretrieveset("DeviceID").Result; if (rDeviceID != null) { DeviceID = rDeviceID.ToString(); }
-            var rReceiverID = _Utils.Vretrieveset("ReceiverID").Result; if (rReceiverID != null) { ReceiverID = rReceiverID.ToString(); }
+            var rDeviceID = _Utils.Vretrieveset("DeviceID").Result; if (rDeviceID != null) { DeviceID = rDeviceID; }
+            var rReceiverID = _Utils.Vretrieveset("ReceiverID").Result; if (rReceiverID != null) { ReceiverID = rReceiverID; }
             if (InotifyID != null) { notifyID = Convert.ToInt32(InotifyID); }
 
             string CHANNEL_ID = "Push_Channel_01";
@@ -54,7 +54,7 @@ namespace AlvaVel
                 var notificationManager = NotificationManager.FromContext(this);
                 // Notification channels exist only from API 26. Creating an existing channel ID
                 // again leaves the user's settings on it in place.
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+                if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 {
                     // All three services share "Push_Channel_01". Changing the ID in one of them
                     // creates a separate channel in system settings.
@@ -94,7 +94,7 @@ namespace AlvaVel
             if (VResult != null && VResult.Length > 0 && _Azure.SendRawNotificationAsync("DIRECTMSG:" + ReceiverID + ":" + DeviceID + ":" + VResult).Result)
             {
                 var notificationManager = NotificationManager.FromContext(this);
-                if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+                if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O)
                 {
                     var channel = new NotificationChannel(CHANNEL_ID, channelName, NotificationImportance.High);
                     channel.EnableLights(true);
@@ -143,8 +143,8 @@ namespace AlvaVel
             string DeviceID = "NO";
             string ReceiverID = "NO";
 
-            var rDeviceID = _Utils.Vretrieveset("DeviceID").Result; if (rDeviceID != null) { DeviceID = rDeviceID.ToString(); }
-            var rReceiverID = _Utils.Vretrieveset("ReceiverID").Result; if (rReceiverID != null) { ReceiverID = rReceiverID.ToString(); }
+            var rDeviceID = _Utils.Vretrieveset("DeviceID").Result; if (rDeviceID != null) { DeviceID = rDeviceID; }
+            var rReceiverID = _Utils.Vretrieveset("ReceiverID").Result; if (rReceiverID != null) { ReceiverID = rReceiverID; }
 
 
             // Fixed ID 2 means approval and denial confirmations replace each other, and any other
@@ -158,7 +158,7 @@ namespace AlvaVel
             // The local notice appears only when this send went out.
             if (!_Azure.SendRawNotificationPremiumAsync("DIRECTMSG:" + ReceiverID + ":" + DeviceID + ":SUCCESS").Result) { return; }
             var notificationManager = NotificationManager.FromContext(this);
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 var channel = new NotificationChannel(CHANNEL_ID, channelName, NotificationImportance.High);
                 channel.EnableLights(true);
@@ -202,8 +202,8 @@ namespace AlvaVel
             string DeviceID = "NO";
             string ReceiverID = "NO";
 
-            var rDeviceID = _Utils.Vretrieveset("DeviceID").Result; if (rDeviceID != null) { DeviceID = rDeviceID.ToString(); }
-            var rReceiverID = _Utils.Vretrieveset("ReceiverID").Result; if (rReceiverID != null) { ReceiverID = rReceiverID.ToString(); }
+            var rDeviceID = _Utils.Vretrieveset("DeviceID").Result; if (rDeviceID != null) { DeviceID = rDeviceID; }
+            var rReceiverID = _Utils.Vretrieveset("ReceiverID").Result; if (rReceiverID != null) { ReceiverID = rReceiverID; }
 
 
             int notifyID = 2;
@@ -214,7 +214,7 @@ namespace AlvaVel
 
             if (!_Azure.SendRawNotificationPremiumAsync("DIRECTMSG:" + ReceiverID + ":" + DeviceID + ":DENY").Result) { return; }
             var notificationManager = NotificationManager.FromContext(this);
-            if ((int)Android.OS.Build.VERSION.SdkInt >= 26)
+            if (Android.OS.Build.VERSION.SdkInt >= BuildVersionCodes.O)
             {
                 var channel = new NotificationChannel(CHANNEL_ID, channelName, NotificationImportance.High);
                 channel.EnableLights(true);

@@ -72,10 +72,10 @@ namespace AlvaVel
 
             string DeviceID = "unknown";
             string GeoSearchMe = "0";
-            var rDeviceID = await _utilitys.Vretrieveset("DeviceID"); if (rDeviceID != null) { DeviceID = rDeviceID.ToString(); }
-            var rGeoSearchMe = await _utilitys.Vretrieveset("GeoSearchMe"); if (rGeoSearchMe != null) { GeoSearchMe = rGeoSearchMe.ToString(); }
-            var rGeoMSGID = await _utilitys.Vretrieveset("GeoMSGID"); if (rGeoMSGID != null) { string GeoMSGID = rGeoMSGID.ToString(); }
-            var rEntfernung = await _utilitys.Vretrieveset("Entfernung"); if (rEntfernung != null) { string Entfernung = rEntfernung.ToString(); }
+            var rDeviceID = await _utilitys.Vretrieveset("DeviceID"); if (rDeviceID != null) { DeviceID = rDeviceID; }
+            var rGeoSearchMe = await _utilitys.Vretrieveset("GeoSearchMe"); if (rGeoSearchMe != null) { GeoSearchMe = rGeoSearchMe; }
+            var rGeoMSGID = await _utilitys.Vretrieveset("GeoMSGID"); if (rGeoMSGID != null) { string GeoMSGID = rGeoMSGID; }
+            var rEntfernung = await _utilitys.Vretrieveset("Entfernung"); if (rEntfernung != null) { string Entfernung = rEntfernung; }
             var rDualSIM = await _utilitys.Vretrieveset("DualSIM");
             if (rDualSIM != null)
             {
@@ -86,14 +86,14 @@ namespace AlvaVel
             var rAlertActive = await _utilitys.Vretrieveset("AlertActive");
             if (rAlertActive != null)
             {
-                if (rAlertActive.ToString().Contains("1")) { AlertActive = true; }
+                if (rAlertActive.Contains("1")) { AlertActive = true; }
             }
 
             string AlertSMSText = "";
             var rAlertSMSText = await _utilitys.Vretrieveset("AlertSMSText");
             if (rAlertSMSText != null)
             {
-                AlertSMSText = rAlertSMSText.ToString();
+                AlertSMSText = rAlertSMSText;
             }
 
             string SMSAllertLicAktive = "0";
@@ -109,14 +109,14 @@ namespace AlvaVel
             var rAlertSendPos = await _utilitys.Vretrieveset("AlertSendPos");
             if (rAlertSendPos != null)
             {
-                if (rAlertSendPos.ToString().Contains("1")) { AlertSendPos = true; }
+                if (rAlertSendPos.Contains("1")) { AlertSendPos = true; }
             }
 
             bool AlertSendID = false;
             var rAlertSendID = await _utilitys.Vretrieveset("AlertSendID");
             if (rAlertSendID != null)
             {
-                if (rAlertSendID.ToString().Contains("1")) { AlertSendID = true; }
+                if (rAlertSendID.Contains("1")) { AlertSendID = true; }
             }
 
             // Contacts are texted before the cloud posts, so a slow SMS send delays the position
@@ -130,10 +130,10 @@ namespace AlvaVel
 
                         if (AlertSendPos)
                         {
-                            AlertSMSMSG = AlertSMSMSG + "Lalitude : " + myLalitude.ToString() + "\r\n" +
-                                "Longitude : " + myLongitude.ToString() + "\r\n" +
-                                "Altitude : " + myAltitude.ToString() + "\r\n";
-                            AlertSMSMSG = AlertSMSMSG + "\r\n\r\n" + myLalitude.ToString() + ":" + myLongitude.ToString() + "\r\n\r\n";
+                            AlertSMSMSG = AlertSMSMSG + "Lalitude : " + myLalitude + "\r\n" +
+                                "Longitude : " + myLongitude + "\r\n" +
+                                "Altitude : " + myAltitude + "\r\n";
+                            AlertSMSMSG = AlertSMSMSG + "\r\n\r\n" + myLalitude + ":" + myLongitude + "\r\n\r\n";
                         }
 
                         if (AlertSendID)
@@ -163,8 +163,8 @@ namespace AlvaVel
                 {
                     // Colon-separated payload, e.g. "APOSITION:abc:52.5:13.4:0". Coordinates with
                     // a comma decimal separator keep their comma.
-                    aFlag = await _Azure.CreateServiceBusMSG("APOSITION:" + DeviceID.ToString() + ":" + myLalitude.ToString() +
-                        ":" + myLongitude.ToString() + ":" + GeoSearchMe.ToString(), "emergency");
+                    aFlag = await _Azure.CreateServiceBusMSG("APOSITION:" + DeviceID + ":" + myLalitude +
+                        ":" + myLongitude + ":" + GeoSearchMe, "emergency");
                     if (!aFlag && MyRepeat < 10)
                     {
                         await Task.Delay(10000);
@@ -182,8 +182,8 @@ namespace AlvaVel
                 do
                 {
                     // Same fields as above, with the prefix "POSITION" and the queue "geo1".
-                    pFlag = await _Azure.CreateServiceBusMSG("POSITION:" + DeviceID.ToString() + ":" + myLalitude.ToString() +
-                        ":" + myLongitude.ToString() + ":" + GeoSearchMe.ToString(), "geo1");
+                    pFlag = await _Azure.CreateServiceBusMSG("POSITION:" + DeviceID + ":" + myLalitude +
+                        ":" + myLongitude + ":" + GeoSearchMe, "geo1");
                     if (!pFlag && MyRepeat < 10)
                     {
                         await Task.Delay(10000);
@@ -237,7 +237,7 @@ namespace AlvaVel
             catch (Exception ex)
             {
             BW3AzureServices _Azure = new BW3AzureServices();
-                await _Azure.CreateServiceBusMSG("SMS-BModul: FEHLER BEI SMS AUSLÖSUNG : " + ex.Message.ToString(), "debug");
+                await _Azure.CreateServiceBusMSG("SMS-BModul: FEHLER BEI SMS AUSLÖSUNG : " + ex.Message, "debug");
             }
 
 
@@ -258,11 +258,11 @@ namespace AlvaVel
             string SMSSIM = "";
             string AlertSMS1 = "", AlertSMS2 = "", AlertSMS3 = "", AlertSMS4 = "", AlertSMS5 = "";
             int SIM = 0;
-            var rAlertSMS1 = await _Utils.Vretrieveset("AlertSMS1"); if (rAlertSMS1 != null) { AlertSMS1 = rAlertSMS1.ToString(); }
-            var rAlertSMS2 = await _Utils.Vretrieveset("AlertSMS2"); if (rAlertSMS2 != null) { AlertSMS2 = rAlertSMS2.ToString(); }
-            var rAlertSMS3 = await _Utils.Vretrieveset("AlertSMS3"); if (rAlertSMS3 != null) { AlertSMS3 = rAlertSMS3.ToString(); }
-            var rAlertSMS4 = await _Utils.Vretrieveset("AlertSMS4"); if (rAlertSMS4 != null) { AlertSMS4 = rAlertSMS4.ToString(); }
-            var rAlertSMS5 = await _Utils.Vretrieveset("AlertSMS5"); if (rAlertSMS5 != null) { AlertSMS5 = rAlertSMS5.ToString(); }
+            var rAlertSMS1 = await _Utils.Vretrieveset("AlertSMS1"); if (rAlertSMS1 != null) { AlertSMS1 = rAlertSMS1; }
+            var rAlertSMS2 = await _Utils.Vretrieveset("AlertSMS2"); if (rAlertSMS2 != null) { AlertSMS2 = rAlertSMS2; }
+            var rAlertSMS3 = await _Utils.Vretrieveset("AlertSMS3"); if (rAlertSMS3 != null) { AlertSMS3 = rAlertSMS3; }
+            var rAlertSMS4 = await _Utils.Vretrieveset("AlertSMS4"); if (rAlertSMS4 != null) { AlertSMS4 = rAlertSMS4; }
+            var rAlertSMS5 = await _Utils.Vretrieveset("AlertSMS5"); if (rAlertSMS5 != null) { AlertSMS5 = rAlertSMS5; }
             if (AlertSMS1 != "" && AlertSMS1 != null)
             {
                 SMSSIM = await _Utils.Vretrieveset("SMS1SIM") ?? "";

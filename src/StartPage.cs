@@ -321,7 +321,7 @@ namespace AlvaVel
                     browser.LoadUrl("https://www.emergency-app.example/AppManifest/AppInboxSARP-EN.html");
                 }
 				AzureServices _Azure = new AzureServices();
-				bool _rasm = await _Azure.CreateServiceBusMSG("Startseite initialisiert", "debug");
+				await _Azure.CreateServiceBusMSG("Startseite initialisiert", "debug");
 
                 if (isOnline)
                 {
@@ -357,7 +357,7 @@ namespace AlvaVel
             // it to false.
             if (_AlertActive != null)
             {
-                if(_AlertActive.ToString().Contains("1") == true)
+                if(_AlertActive.Contains("1") == true)
                 {
                     VariablenPublic.AlertActive = true;
                 }
@@ -373,7 +373,7 @@ namespace AlvaVel
 
                 if (rFLWarnung != null)
                 {
-                    if (rFLWarnung.ToString().Contains("1") == true)
+                    if (rFLWarnung.Contains("1") == true)
                     {
                         showText = true;
                     }
@@ -397,8 +397,6 @@ namespace AlvaVel
 
 		private void Connectivity_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e )
 		{
-			var netAccess = e.NetworkAccess;
-			var profiles  = e.ConnectionProfiles;
 			NetworkAccess _netAccess = Connectivity.NetworkAccess;
 
 			isOnline = false;
@@ -430,7 +428,7 @@ namespace AlvaVel
 			string rExpressNews = await _Utility.Vretrieveset("ExpressNews");
 			if (rExpressNews != null)
 			{
-				if (rExpressNews.ToString().Contains("1") == true)
+				if (rExpressNews.Contains("1") == true)
 				{
 					ExpressNews = true;
 				}
@@ -482,7 +480,7 @@ namespace AlvaVel
 			{
 				if (RSSOutput.Count > 0)
 				{
-					firstTitle = (RSSOutput[0].Title).ToString();
+					firstTitle = RSSOutput[0].Title;
 					string tickerText = "EILMELDUNG : ";
 					int ind = 0;
 
@@ -492,7 +490,7 @@ namespace AlvaVel
 					// times.
 					do
 					{
-						tickerText = tickerText + " " + (RSSOutput[ind].Title).ToString() + " .... ";
+						tickerText = tickerText + " " + RSSOutput[ind].Title + " .... ";
 						// The inner loop walks indexes 1 to Count-1 and stops when ind reaches the
 						// last index. With exactly one item it is skipped entirely.
 						if (RSSOutput.Count > 1)
@@ -500,7 +498,7 @@ namespace AlvaVel
 							do
 							{
 								ind = ind + 1;
-								tickerText = tickerText + " " + (RSSOutput[ind].Title).ToString() + " .... ";
+								tickerText = tickerText + " " + RSSOutput[ind].Title + " .... ";
 							} while ((RSSOutput.Count - 1) != ind);
 						}
 
@@ -552,7 +550,7 @@ namespace AlvaVel
             {
                 try
                 {
-                    Meter = Converter.ConvertToDouble((mResult).ToString());
+                    Meter = Converter.ConvertToDouble(mResult);
                 }
                 catch
                 {
@@ -567,7 +565,7 @@ namespace AlvaVel
             {
                 try
                 {
-                    R1 = Converter.ConvertToDouble((eR1).ToString());
+                    R1 = Converter.ConvertToDouble(eR1);
                 }
                 catch
                 {
@@ -582,7 +580,7 @@ namespace AlvaVel
             {
                 try
                 {
-                    R2 = Converter.ConvertToDouble((eR2).ToString());
+                    R2 = Converter.ConvertToDouble(eR2);
                 }
                 catch
                 {
@@ -922,7 +920,6 @@ namespace AlvaVel
             // The alert parameters are refreshed before the SMS text, recipient and send options
             // are read from VariablenPublic.
             await _utilitys.ReadAlertParameters(); // reads changes in the Azure
-			var _DeviceHardwareID = VariablenPublic.DeviceHardwareID;
             var _GeoSearchMe = VariablenPublic.GeoSearchMe;
 
 			// READ GeoMSGID
@@ -932,19 +929,19 @@ namespace AlvaVel
 			var rGeoMSGID = await _utilitys.Vretrieveset("GeoMSGID");
 			if (rGeoMSGID != null)
 			{
-				_GeoMSGID = (rGeoMSGID).ToString();
+				_GeoMSGID = rGeoMSGID;
 			}
 			var rEntfernung = await _utilitys.Vretrieveset("Entfernung");
 			if (rEntfernung != null)
 			{
-				_Entfernung = (rEntfernung).ToString();
+				_Entfernung = rEntfernung;
 			}
 
 			string _DeviceID = "";
 			var rDeviceID = await _utilitys.Vretrieveset("DeviceID");
 			if (rDeviceID != null)
 			{
-				_DeviceID = (rDeviceID).ToString();
+				_DeviceID = rDeviceID;
 			}
 			else
 			{
@@ -955,7 +952,7 @@ namespace AlvaVel
 			var rGeoSearchMe = await _utilitys.Vretrieveset("GeoSearchMe");
 			if (rGeoSearchMe != null)
 			{
-				_GeoSearchMe = (rGeoSearchMe).ToString();
+				_GeoSearchMe = rGeoSearchMe;
 			}
 			else
 			{
@@ -1011,7 +1008,7 @@ namespace AlvaVel
 					// The fields are colon-separated: prefix, DeviceID, latitude, longitude,
 					// GeoSearchMe. Coordinate text is culture-formatted, and a locale that writes
 					// decimal commas still keeps the colons as separators.
-					_aFlag = await _Azure.CreateServiceBusMSG("APOSITION:" + (_DeviceID).ToString() + ":" + myLalitude.ToString() + ":" + myLongitude.ToString() + ":" + _GeoSearchMe.ToString(), "emergency");
+					_aFlag = await _Azure.CreateServiceBusMSG("APOSITION:" + _DeviceID + ":" + myLalitude.ToString() + ":" + myLongitude.ToString() + ":" + _GeoSearchMe, "emergency");
 					if ((_aFlag == false) & (_i < 10))
 					{
 						await Task.Delay(10000);
@@ -1026,7 +1023,7 @@ namespace AlvaVel
                 await Task.Delay(1000);
 				do
 				{
-					_pFlag = await _Azure.CreateServiceBusMSG("POSITION:" + (_DeviceID).ToString() + ":" + myLalitude.ToString() + ":" + myLongitude.ToString() + ":" + _GeoSearchMe.ToString(), "geo1");
+					_pFlag = await _Azure.CreateServiceBusMSG("POSITION:" + _DeviceID + ":" + myLalitude.ToString() + ":" + myLongitude.ToString() + ":" + _GeoSearchMe, "geo1");
 					if ((_pFlag == false) & (_i < 10))
 					{
 						await Task.Delay(10000);

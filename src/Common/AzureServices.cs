@@ -58,10 +58,10 @@ namespace AlvaVel.Common
                 // sent without the number prefix.
                 if (SRTemp != null && DebSwitchTemp != null)
                 {
-                    if (DebSwitchTemp.ToString().Contains("1"))
+                    if (DebSwitchTemp.Contains("1"))
                     {
                         SendSwitch = true;
-                        IncommingMSG = SRTemp.ToString() + ": " + IncommingMSG;
+                        IncommingMSG = SRTemp + ": " + IncommingMSG;
                     }
                     else
                     {

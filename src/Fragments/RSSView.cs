@@ -496,7 +496,7 @@ namespace AlvaVel.Fragments
                 {
                     // When auto update is on and no back navigation is pending, the status icon
                     // shows the downloaded state. Otherwise the swipe gesture is switched off.
-                    if (AutUpdateRet.ToString().Contains("1") && !OnBackPressed) //AutoUpdate auf An
+                    if (AutUpdateRet.Contains("1") && !OnBackPressed) //AutoUpdate auf An
                     {
                         imageStatus.SetImageResource(Resource.Drawable.Download);
                     }
@@ -509,7 +509,7 @@ namespace AlvaVel.Fragments
 
                     // A topic change through the spinner (SpinnerUpdate) forces a refresh even
                     // when auto update is off.
-                    if (AutUpdateRet.ToString().Contains("1") || SpinnerUpdate) //AutoUpdate auf An)
+                    if (AutUpdateRet.Contains("1") || SpinnerUpdate) //AutoUpdate auf An)
                     {
                         if (!OnBackPressed)
                         {
@@ -1425,9 +1425,6 @@ namespace AlvaVel.Fragments
               /// </summary>
               private void Connectivity_ConnectivityChanged(object sender, ConnectivityChangedEventArgs e)
         {
-            var access = e.NetworkAccess;
-            var profiles = e.ConnectionProfiles;
-
             var NetwAccess = Connectivity.NetworkAccess;
             isOnline = false;
             if (NetwAccess == NetworkAccess.Internet)

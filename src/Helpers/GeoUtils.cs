@@ -39,19 +39,19 @@ namespace AlvaVel.Helpers
             string TGeoSearchMe = await _Utils.Vretrieveset("GeoSearchMe");
             if(TGeoSearchMe != null)
             {
-                GeoSearchMe = TGeoSearchMe.ToString();
+                GeoSearchMe = TGeoSearchMe;
             }
             // With no stored coordinates the fields keep their "0" defaults, and "0" is what gets
             // sent.
             string tStoreLalitude = await _Utils.Vretrieveset("StoreLalitude");
             if(tStoreLalitude != null)
             {
-                SBLalitude = tStoreLalitude.ToString();
+                SBLalitude = tStoreLalitude;
             }
             string tStoreLongitude = await _Utils.Vretrieveset("StoreLongitude");
             if (tStoreLongitude != null)
             {
-                SBLongitude = tStoreLongitude.ToString();
+                SBLongitude = tStoreLongitude;
             }
             Boolean CTM = false; //clickToMap
             string ctmode = await _Utils.Vretrieveset("CTMODE"); 
@@ -149,16 +149,15 @@ namespace AlvaVel.Helpers
                 return false;
             }
             StringParsing _Parsing = new StringParsing();
-            string Result = response.ToString();
-            VariablenPublic.GeoSearchLalitude = _Parsing.Parsing(Result, "Lalitude");
+            VariablenPublic.GeoSearchLalitude = _Parsing.Parsing(response, "Lalitude");
             // Removes a stray > that can be left behind when the tag text is matched in an
             // unexpected form.
             VariablenPublic.GeoSearchLalitude = VariablenPublic.GeoSearchLalitude.Replace(">","");
-            VariablenPublic.GeoSearchLongitude = _Parsing.Parsing(Result, "Longitude");
-            VariablenPublic.GeoSearchDate = _Parsing.Parsing(Result, "Date");
+            VariablenPublic.GeoSearchLongitude = _Parsing.Parsing(response, "Longitude");
+            VariablenPublic.GeoSearchDate = _Parsing.Parsing(response, "Date");
             // An empty Date (tag missing) or one containing KEIN means no position is known. The
             // coordinates set above are kept anyway.
-            if (VariablenPublic.GeoSearchDate == "" || VariablenPublic.GeoSearchDate.ToString().Contains("KEIN"))
+            if (VariablenPublic.GeoSearchDate == "" || VariablenPublic.GeoSearchDate.Contains("KEIN"))
             {
                 return false;
             } else

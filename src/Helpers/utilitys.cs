@@ -20,8 +20,8 @@ namespace AlvaVel.Helpers
             VariablenPublic.AlertSendPos = false;
             VariablenPublic.AlertSendID = false;
 
-            var rAlertSMSText = await Vretrieveset("AlertSMSText"); if (rAlertSMSText != null) { VariablenPublic.AlertSMSText = rAlertSMSText.ToString(); }
-            var rAlertSMS1 = await Vretrieveset("AlertSMS1"); if (rAlertSMS1 != null) { VariablenPublic.AlertSMS1 = rAlertSMS1.ToString(); }
+            var rAlertSMSText = await Vretrieveset("AlertSMSText"); if (rAlertSMSText != null) { VariablenPublic.AlertSMSText = rAlertSMSText; }
+            var rAlertSMS1 = await Vretrieveset("AlertSMS1"); if (rAlertSMS1 != null) { VariablenPublic.AlertSMS1 = rAlertSMS1; }
             var rAlertSendPos = await Vretrieveset("AlertSendPos");
             if (rAlertSendPos != null)
             {

@@ -39,11 +39,11 @@ namespace AlvaVel.Services
 
             string srn = await _utils.Vretrieveset("SRNummer");
             if (srn != null)
-            SRNummer = srn.ToString();
+            SRNummer = srn;
 
             string dbgsw = await _utils.Vretrieveset("DebugSwitch");
             if (dbgsw != null)
-            DebugSwitch = dbgsw.ToString();
+            DebugSwitch = dbgsw;
 
             // The queue name picks the namespace. "debug" is sent only when the stored DebugSwitch
             // contains "1", and is otherwise dropped. Every other name goes to the euschwertopic
@@ -52,12 +52,12 @@ namespace AlvaVel.Services
             {
                 if (SRNummer != null && DebugSwitch != null)
                 {
-                    if (DebugSwitch.ToString().Contains("1"))
+                    if (DebugSwitch.Contains("1"))
                     {
                         SendSwitch = true;
                         // Debug messages are prefixed with the stored serial number, so each
                         // device can be told apart on the shared debug queue.
-                        IncommingMSG = SRNummer.ToString() + ": " + IncommingMSG;
+                        IncommingMSG = SRNummer + ": " + IncommingMSG;
                         serviceNameSpace = "euschwerservicebus";
                         connectionString = "Endpoint=sb://euschwerservicebus.servicebus.windows.net/;SharedAccessKeyName=ListinerSend;SharedAccessKey=<SERVICEBUS_DEBUG_KEY>";
                     }

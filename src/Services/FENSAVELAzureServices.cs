@@ -54,13 +54,13 @@ namespace AlvaVel.Services
             var rSRNummer = await _utils.Vretrieveset("SRNummer");
             if (rSRNummer != null)
             {
-                SRNummer = rSRNummer.ToString();
+                SRNummer = rSRNummer;
             }
 
             var rDebugSwitch = await _utils.Vretrieveset("DebugSwitch");
             if (rDebugSwitch != null)
             {
-                DebugSwitch = rDebugSwitch.ToString();
+                DebugSwitch = rDebugSwitch;
             }
 
 
@@ -72,12 +72,12 @@ namespace AlvaVel.Services
             {
                 // Any DebugSwitch value containing the character "1" turns debug sending on. With
                 // the default "0", SendSwitch becomes false and nothing is posted.
-                if (DebugSwitch.ToString().Contains("1"))
+                if (DebugSwitch.Contains("1"))
                 {
                     SendSwitch = true;
                     // Debug messages carry the device serial as a prefix, for example "ABC123:
                     // hello".
-                    IncommingMSG = SRNummer.ToString() + ": " + IncommingMSG;
+                    IncommingMSG = SRNummer + ": " + IncommingMSG;
 
                     serviceNameSpace = "alphabus";
                     connectionString = "Endpoint=sb://alphabus.servicebus.example/;SharedAccessKeyName=ListinerSend;SharedAccessKey=<shared-access-key>";
