@@ -15,18 +15,18 @@ namespace AlvaVel.Tests
         [Fact]
         public void AlarmTextsPositionAndIdAndPostsToQueuesAndHubs()
         {
-            StartHome("AlertSMS1=+4917011111", "AlertSMSText=Notruf Job3", "AlertSendPos=1", "AlertSendID=1", "AlertActive=1", "AllowFineLocation=1");
+            StartHome("AlertSMS1=+4917011111", "AlertSMSText=Notruf Wohnung", "AlertSendPos=1", "AlertSendID=1", "AlertActive=1", "AllowFineLocation=1");
             Do("grant SEND_SMS", "grant RECEIVE_SMS", "location 52.5 13.25 34", "tap imageButton");
 
             WaitFor("SMS to +4917011111");
             var sms = Sms("+4917011111");
-            Assert.Contains("Notruf Job3 | Lalitude : 52,5 | Longitude : 13,25 | Altitude : 34", sms);
+            Assert.Contains("Notruf Wohnung | Lalitude : 52,5 | Longitude : 13,25 | Altitude : 34", sms);
             Assert.Contains("52,5:13,25", sms);
             Assert.Contains("Geräte-ID : " + Phone.AndroidId, sms);
             WaitFor("TOAST Mit Ihrer letzten bekannten Position haben sie einen Alarm ausgelöst");
             Assert.Contains(Servers.Messages("euschwertopic", "emergency"), m => m.EndsWith("APOSITION:0:52,5:13,25:0"));
             Assert.Contains(Servers.Messages("euschwertopic", "geo1"), m => m.EndsWith("POSITION:0:52,5:13,25:0"));
-            Assert.Equal(4, Servers.Notifications.Count(n => n.Body.Contains("NOTIFY::ALARM AUSGELÖST ! ..Notruf Job3:0:" + Phone.AndroidId)));
+            Assert.Equal(4, Servers.Notifications.Count(n => n.Body.Contains("NOTIFY::ALARM AUSGELÖST ! ..Notruf Wohnung:0:" + Phone.AndroidId)));
             Assert.False(Saw("Verbindungsprobleme"));
         }
 
@@ -75,25 +75,25 @@ namespace AlvaVel.Tests
         [Fact]
         public async Task BackgroundAlertTextsOnlyUnderTheSmsLicence()
         {
-            Fresh("AlertSMS1=+4915155555", "SMS1SIM=0", "AlertSMS2=+4915166666", "AlertSMSText=Hilfe Job14", "AlertActive=1", "DeviceID=dev14");
+            Fresh("AlertSMS1=+4915155555", "SMS1SIM=0", "AlertSMS2=+4915166666", "AlertSMSText=Hilfe Garten", "AlertActive=1", "DeviceID=devAlert");
             await new SMSServiceFireBase().SendAlert();
             Assert.False(Saw("SMS to +4915155555"));
-            Assert.Contains(Servers.Messages("topicbus", "emergency"), m => m.EndsWith("APOSITION:dev14:0:0:0"));
-            Assert.Contains(Servers.Messages("topicbus", "geo1"), m => m.EndsWith("POSITION:dev14:0:0:0"));
+            Assert.Contains(Servers.Messages("topicbus", "emergency"), m => m.EndsWith("APOSITION:devAlert:0:0:0"));
+            Assert.Contains(Servers.Messages("topicbus", "geo1"), m => m.EndsWith("POSITION:devAlert:0:0:0"));
 
             Save("SMSAllertLicAktive", "1");
             await new SMSServiceFireBase().SendAlert();
-            Assert.StartsWith("SMS to +4915155555 (SIM 0, 1 parts): Hilfe Job14", Sms("+4915155555"));
+            Assert.StartsWith("SMS to +4915155555 (SIM 0, 1 parts): Hilfe Garten", Sms("+4915155555"));
             // No SIM was saved for the second number: it goes out on SIM 0.
-            Assert.StartsWith("SMS to +4915166666 (SIM 0, 1 parts): Hilfe Job14", Sms("+4915166666"));
+            Assert.StartsWith("SMS to +4915166666 (SIM 0, 1 parts): Hilfe Garten", Sms("+4915166666"));
         }
 
         [Fact]
         public async Task GeoPositionIsStoredAtTheBackendAndReadBack()
         {
             Fresh("StoreLalitude=52.5", "StoreLongitude=13.4", "GeoSearchMe=1");
-            await new GeoUtils().PushSettingGeoLocationUnchecked("dev15");
-            Assert.True(await new GeoUtils().SearchingGeoClient("dev15"));
+            await new GeoUtils().PushSettingGeoLocationUnchecked("devSearch");
+            Assert.True(await new GeoUtils().SearchingGeoClient("devSearch"));
             Assert.Equal("52.5", VariablenPublic.GeoSearchLalitude);
             Assert.Equal("13.4", VariablenPublic.GeoSearchLongitude);
         }
@@ -102,10 +102,10 @@ namespace AlvaVel.Tests
         public async Task GeoSearchFindsNoPositionForUnknownOrHiddenDevices()
         {
             Fresh("StoreLalitude=52.5", "StoreLongitude=13.4", "GeoSearchMe=0");
-            await new GeoUtils().PushSettingGeoLocationUnchecked("dev15hidden");
-            Assert.False(await new GeoUtils().SearchingGeoClient("dev15hidden"));
+            await new GeoUtils().PushSettingGeoLocationUnchecked("devHidden");
+            Assert.False(await new GeoUtils().SearchingGeoClient("devHidden"));
             Assert.Contains("KEIN", VariablenPublic.GeoSearchDate);
-            Assert.False(await new GeoUtils().SearchingGeoClient("dev15unknown"));
+            Assert.False(await new GeoUtils().SearchingGeoClient("devUnknown"));
         }
     }
 }

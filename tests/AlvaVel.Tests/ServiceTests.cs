@@ -57,27 +57,27 @@ namespace AlvaVel.Tests
         [InlineData("extra_voice_reply", "Gesendet über Wearable!")]
         public void ReplyFromANotificationGoesToTheHubs(string key, string title)
         {
-            Fresh("DeviceID=dev9", "ReceiverID=rec9");
+            Fresh("DeviceID=devReply", "ReceiverID=recReply");
             Do("service DirectReplyIntent MessageID=7 remote:" + key + "=\"Bin unterwegs " + key + "\"");
             WaitFor("SERVICE stop DirectReplyIntent");
             // The service stops only after the reply went out and was confirmed.
             Assert.True(Saw("NOTIFICATION 7 " + title + ": Ihre Nachricht an den Absender wurde gesendet."));
-            Assert.Equal(4, Servers.Notifications.Count(n => n.Body.Contains("DIRECTMSG:rec9:dev9:Bin unterwegs " + key)));
+            Assert.Equal(4, Servers.Notifications.Count(n => n.Body.Contains("DIRECTMSG:recReply:devReply:Bin unterwegs " + key)));
         }
 
         [Fact]
         public void RegistrationApprovalAndDenialGoToThePremiumHubs()
         {
-            Fresh("DeviceID=dev10", "ReceiverID=rec10");
+            Fresh("DeviceID=devApprove", "ReceiverID=recApprove");
             Do("service PregTrue");
             WaitFor("SERVICE stop PregTrue");
             Assert.True(Saw("NOTIFICATION 2 Gesendet!: Die Registrierungsanforderung wurde genehmigt"));
             Do("service PregFalse");
             WaitFor("SERVICE stop PregFalse");
             Assert.True(Saw("NOTIFICATION 2 Gesendet!: Die Registrierungsanforderung wurde abgelehnt!"));
-            var success = Servers.Notifications.Where(n => n.Body.Contains("DIRECTMSG:rec10:dev10:SUCCESS")).Select(n => n.Hub + "/" + n.Format);
+            var success = Servers.Notifications.Where(n => n.Body.Contains("DIRECTMSG:recApprove:devApprove:SUCCESS")).Select(n => n.Hub + "/" + n.Format);
             Assert.Equal(new[] { "androidhub/gcm", "newshub/windows" }, success.OrderBy(h => h));
-            Assert.Equal(2, Servers.Notifications.Count(n => n.Body.Contains("DIRECTMSG:rec10:dev10:DENY")));
+            Assert.Equal(2, Servers.Notifications.Count(n => n.Body.Contains("DIRECTMSG:recApprove:devApprove:DENY")));
             // Offline nothing goes out, so nothing is confirmed.
             Do("offline", "service PregTrue");
             Assert.True(Until(() => Records().Count(r => r == "SERVICE stop PregTrue") == 2));
