@@ -734,7 +734,6 @@ namespace AlvaVel
         }
         public async void SendAlert(object sender, EventArgs e)
         {
-            bool b = false;
             bool msgReceiver = false;
             bool msgSender = false;
             if (MainActivity.HardwareSMSR == true)
@@ -752,13 +751,7 @@ namespace AlvaVel
             }
 
 			// The blocking dialog comes whenever SendSms is missing, since no alarm SMS can go out.
-			if(msgSender == true)
-			{
-				b = true;
-			}
-			
-
-            if (b == true)
+            if (msgSender == true)
             {
                 var _TTS = new TextToSpeechImplementation();
                 string msgTitle = "";
