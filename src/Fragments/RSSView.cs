@@ -56,7 +56,6 @@ namespace AlvaVel.Fragments
         public override void OnSaveInstanceState(Bundle outState)
         {
             base.OnSaveInstanceState(outState);
-            base.OnSaveInstanceState(outState);
             outState.PutDouble("current_choice", _currentCheckPosition);
             outState.PutBundle("RSSFragment", _saveState);
         }
