@@ -150,13 +150,13 @@ namespace AlvaVel.Tests
         [Fact]
         public async Task DebugMessagesGoOutOnlyWithTheDebugSwitch()
         {
-            Fresh("SRNummer=SR17", "DebugSwitch=0");
+            Fresh("SRNummer=SRDebug", "DebugSwitch=0");
             await new AzureServices().CreateServiceBusMSG("aus", "debug");
             Save("DebugSwitch", "1");
             await new AzureServices().CreateServiceBusMSG("an", "debug");
             var debug = Servers.Messages("euschwerservicebus", "debug");
             Assert.DoesNotContain(debug, m => m.EndsWith("aus"));
-            Assert.Contains(debug, m => m.EndsWith(":SR17: an"));
+            Assert.Contains(debug, m => m.EndsWith(":SRDebug: an"));
         }
     }
 }

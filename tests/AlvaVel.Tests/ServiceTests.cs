@@ -88,8 +88,8 @@ namespace AlvaVel.Tests
         public void PushIsLoggedAndReported()
         {
             Fresh();
-            Do("push message=Hallo11");
-            WaitFor("LOG D/AZURE-NOTIFICATION-HUBS: Key: message, Value: Hallo11");
+            Do("push message=HalloPush");
+            WaitFor("LOG D/AZURE-NOTIFICATION-HUBS: Key: message, Value: HalloPush");
             Assert.True(Until(() => Servers.Messages("euschwerservicebus", "debug").Any(m => m.EndsWith("Push Notification empfangen."))));
         }
 
